@@ -1,0 +1,649 @@
+using Admin.Components.Layout;
+using Admin.Service.IService;
+using API.Models;
+using API.Models.DTO;
+using AutoMapper;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Admin.Components.Pages.DonHang
+{
+    [Layout(typeof(MainLayout))]
+    [Route("/hoadon")]
+    public class QuanLyDonHang : ComponentBase
+    {
+        List<HoaDon> DanhSachHoaDon;
+        List<HoaDonChiTietDTO> DanhSachChiTiet;
+        List<ChiTietMonAnDTO> ChiTietMonAnDTOs = new List<ChiTietMonAnDTO>();
+        List<KhachHangDTO> khachHangDTOs = new List<KhachHangDTO>();
+        Dictionary<string, List<HoaDonChiTietDTO>> ChiTietTheoHoaDon = new Dictionary<string, List<HoaDonChiTietDTO>>();
+        readonly List<string> TrangThaiList = new()
+        {
+            "TẤT CẢ",
+            "Chờ xác nhận",
+            "Chờ giao",
+            "Vận chuyển", "Đã giao", "Đã thanh toán", "Đã huỷ",
+            "Hoàn thành"
+        };
+        HoaDon selectedHoaDon;
+        List<LichSuTrangThai> selectedLichSu = new List<LichSuTrangThai>();
+        Dictionary<Guid, List<ChiTietMonAnDTO>> MonAnTheoLichSu = new Dictionary<Guid, List<ChiTietMonAnDTO>>();
+        List<HoaDonChiTietDTO> selectedChiTiet;
+        string TuKhoa;
+        string TrangThai;
+        bool showHistory;
+        [Inject]
+        private IMapper _mapper { get; set; }
+
+        [Inject]
+        private IKhachHangService KhachHangService { get; set; } = null!;
+
+        [Inject]
+        private IJSRuntime JS { get; set; } = null!;
+
+        [Inject]
+        IApiService ApiService { get; set; } = null!;
+        [Inject]
+        IHoaDonService HoaDonService { get; set; } = null!;
+        [Inject]
+        IChiTietMonAnService GetChiTietMonAnService { get; set; } = null!;
+        [Inject]
+        IHoaDonChiTietService ChiTietHoaDonService { get; set; } = null!;
+
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            __builder.AddMarkupContent(0, "<link href=\"css/HoaDon.css\" rel=\"stylesheet\">\r\n\r\n");
+            __builder.AddMarkupContent(1, "<h2 class=\"text-xl font-semibold mb-4\">Quản lý đơn hàng</h2>\r\n\r\n\r\n");
+
+            // Tìm kiếm
+            __builder.OpenElement(2, "div");
+            __builder.AddAttribute(3, "class", "search-row");
+            __builder.OpenElement(4, "input");
+            __builder.AddAttribute(5, "placeholder", "Tìm kiếm...");
+            __builder.AddAttribute(6, "value", BindConverter.FormatValue(TuKhoa));
+            __builder.AddAttribute(7, "oninput", EventCallback.Factory.CreateBinder(this, (string value) => TuKhoa = value, TuKhoa));
+            __builder.SetUpdatesAttributeName("value");
+            __builder.CloseElement();
+            __builder.AddMarkupContent(8, "\r\n    ");
+            __builder.OpenElement(9, "button");
+            __builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => TaiLai()));
+            __builder.AddMarkupContent(11, "Tải lại");
+            __builder.CloseElement();
+            __builder.CloseElement();
+            __builder.AddMarkupContent(12, "\r\n\r\n\r\n");
+
+            // Tab trạng thái
+            __builder.OpenElement(13, "div");
+            __builder.AddAttribute(14, "class", "tabs");
+            foreach (var trangThaiItem in TrangThaiList)
+            {
+                __builder.OpenElement(15, "button");
+                __builder.AddAttribute(16, "class", TrangThai == trangThaiItem ? "active" : "");
+                __builder.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => LocTheoTrangThai(trangThaiItem)));
+                __builder.AddContent(18, trangThaiItem);
+                __builder.CloseElement();
+            }
+            __builder.CloseElement();
+            __builder.AddMarkupContent(19, "\r\n\r\n\r\n");
+
+            // Bảng hoá đơn
+            __builder.OpenElement(20, "table");
+            __builder.AddAttribute(21, "class", "table-auto w-full text-sm");
+            __builder.AddMarkupContent(22, "<thead><tr class=\"bg-gray-100\"><th class=\"p-2\">#</th>\r\n            <th class=\"p-2\">Mã đơn</th>\r\n            <th class=\"p-2\">Tổng SP</th>\r\n            <th class=\"p-2\">Tổng tiền</th>\r\n            <th class=\"p-2\">Khách hàng</th>\r\n            <th class=\"p-2\">Ngày tạo</th>\r\n            <th class=\"p-2\">Loại</th>\r\n            <th class=\"p-2\">Trạng thái</th>\r\n            <th class=\"p-2\">Hành động</th></tr></thead>\r\n    ");
+            __builder.OpenElement(23, "tbody");
+            if (DanhSachHoaDon?.Any() ?? false)
+            {
+                int stt = 1;
+                foreach (var hoaDon in DanhSachHoaDon)
+                {
+                    var chiTiet = ChiTietTheoHoaDon.GetValueOrDefault(hoaDon.Id);
+                    int tongSp = chiTiet != null ? chiTiet.Sum(c => c.Soluong) : 0;
+
+                    __builder.OpenElement(24, "tr");
+                    __builder.AddAttribute(25, "class", "border-b");
+
+                    __builder.OpenElement(26, "td");
+                    __builder.AddAttribute(27, "class", "p-2");
+                    __builder.AddContent(28, stt);
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(29, "\r\n                    ");
+
+                    __builder.OpenElement(30, "td");
+                    __builder.AddAttribute(31, "class", "p-2");
+                    __builder.AddContent(32, hoaDon.Id);
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(33, "\r\n                    ");
+
+                    __builder.OpenElement(34, "td");
+                    __builder.AddAttribute(35, "class", "p-2");
+                    __builder.AddContent(36, tongSp);
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(37, "\r\n                    ");
+
+                    __builder.OpenElement(38, "td");
+                    __builder.AddAttribute(39, "class", "p-2");
+                    __builder.AddContent(40, hoaDon.TongTien.ToString("N0"));
+                    __builder.AddMarkupContent(41, " đ");
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(42, "\r\n                    ");
+
+                    __builder.OpenElement(43, "td");
+                    __builder.AddAttribute(44, "class", "p-2");
+                    __builder.AddContent(45, KhachHang(hoaDon.KhachHangId));
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(46, "\r\n                    ");
+
+                    __builder.OpenElement(47, "td");
+                    __builder.AddAttribute(48, "class", "p-2");
+                    __builder.AddContent(49, hoaDon.NgayTao.ToString("dd/MM/yyyy HH:mm"));
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(50, "\r\n                    ");
+
+                    __builder.OpenElement(51, "td");
+                    __builder.AddAttribute(52, "class", "p-2");
+                    __builder.AddContent(53, hoaDon.LoaiHoaDon);
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(54, "\r\n                    ");
+
+                    __builder.OpenElement(55, "td");
+                    __builder.AddAttribute(56, "class", "p-2");
+                    __builder.OpenElement(57, "span");
+                    __builder.AddAttribute(58, "class", "badge " + GetBadgeClass(hoaDon.TrangThai));
+                    __builder.AddContent(59, hoaDon.TrangThai);
+                    __builder.CloseElement();
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(60, "\r\n                    ");
+
+                    // Hành động theo trạng thái
+                    __builder.OpenElement(61, "td");
+                    __builder.AddAttribute(62, "class", "p-2 space-x-1");
+                    switch (hoaDon.TrangThai)
+                    {
+                        case "Chờ xác nhận":
+                            __builder.OpenElement(63, "button");
+                            __builder.AddAttribute(64, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => XemChiTiet(hoaDon.Id)));
+                            __builder.AddAttribute(65, "class", "btn-view");
+                            __builder.AddContent(66, "Xem");
+                            __builder.CloseElement();
+                            __builder.AddMarkupContent(67, "\r\n                            ");
+                            __builder.OpenElement(68, "button");
+                            __builder.AddAttribute(69, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CapNhatTrangThai(hoaDon.Id, "Chờ giao")));
+                            __builder.AddAttribute(70, "class", "btn-action");
+                            __builder.AddMarkupContent(71, "Xác nhận");
+                            __builder.CloseElement();
+                            __builder.AddMarkupContent(72, "\r\n                            ");
+                            __builder.OpenElement(73, "button");
+                            __builder.AddAttribute(74, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HuyDon(hoaDon.Id)));
+                            __builder.AddAttribute(75, "class", "btn-danger");
+                            __builder.AddMarkupContent(76, "Huỷ đơn");
+                            __builder.CloseElement();
+                            break;
+                        case "Chờ giao":
+                            __builder.OpenElement(77, "button");
+                            __builder.AddAttribute(78, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => XemChiTiet(hoaDon.Id)));
+                            __builder.AddAttribute(79, "class", "btn-view");
+                            __builder.AddContent(80, "Xem");
+                            __builder.CloseElement();
+                            __builder.AddMarkupContent(81, "\r\n                            ");
+                            __builder.OpenElement(82, "button");
+                            __builder.AddAttribute(83, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CapNhatTrangThai(hoaDon.Id, "Vận chuyển")));
+                            __builder.AddAttribute(84, "class", "btn-action");
+                            __builder.AddMarkupContent(85, "Giao hàng");
+                            __builder.CloseElement();
+                            __builder.AddMarkupContent(86, "\r\n                            ");
+                            __builder.OpenElement(87, "button");
+                            __builder.AddAttribute(88, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HuyDon(hoaDon.Id)));
+                            __builder.AddAttribute(89, "class", "btn-danger");
+                            __builder.AddMarkupContent(90, "Huỷ đơn");
+                            __builder.CloseElement();
+                            break;
+                        case "Vận chuyển":
+                            __builder.OpenElement(91, "button");
+                            __builder.AddAttribute(92, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => XemChiTiet(hoaDon.Id)));
+                            __builder.AddAttribute(93, "class", "btn-view");
+                            __builder.AddContent(94, "Xem");
+                            __builder.CloseElement();
+                            __builder.AddMarkupContent(95, "\r\n                            ");
+                            __builder.OpenElement(96, "button");
+                            __builder.AddAttribute(97, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CapNhatTrangThai(hoaDon.Id, "Đã giao")));
+                            __builder.AddAttribute(98, "class", "btn-action");
+                            __builder.AddMarkupContent(99, "Đã giao");
+                            __builder.CloseElement();
+                            break;
+                        case "Đã giao":
+                            __builder.OpenElement(100, "button");
+                            __builder.AddAttribute(101, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => XemChiTiet(hoaDon.Id)));
+                            __builder.AddAttribute(102, "class", "btn-view");
+                            __builder.AddContent(103, "Xem");
+                            __builder.CloseElement();
+                            __builder.AddMarkupContent(104, "\r\n                            ");
+                            __builder.OpenElement(105, "button");
+                            __builder.AddAttribute(106, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CapNhatTrangThai(hoaDon.Id, "Đã thanh toán")));
+                            __builder.AddAttribute(107, "class", "btn-action");
+                            __builder.AddMarkupContent(108, "Thanh toán");
+                            __builder.CloseElement();
+                            break;
+                        case "Đã thanh toán":
+                            __builder.OpenElement(109, "button");
+                            __builder.AddAttribute(110, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => XemChiTiet(hoaDon.Id)));
+                            __builder.AddAttribute(111, "class", "btn-view");
+                            __builder.AddContent(112, "Xem");
+                            __builder.CloseElement();
+                            __builder.AddMarkupContent(113, "\r\n                            ");
+                            __builder.OpenElement(114, "button");
+                            __builder.AddAttribute(115, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CapNhatTrangThai(hoaDon.Id, "Hoàn thành")));
+                            __builder.AddAttribute(116, "class", "btn-action");
+                            __builder.AddMarkupContent(117, "Hoàn thành");
+                            __builder.CloseElement();
+                            break;
+                        case "Hoàn thành":
+                            __builder.OpenElement(118, "button");
+                            __builder.AddAttribute(119, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => XemChiTiet(hoaDon.Id)));
+                            __builder.AddAttribute(120, "class", "btn-view");
+                            __builder.AddContent(121, "Xem");
+                            __builder.CloseElement();
+                            break;
+                        case "Đã huỷ":
+                            __builder.AddMarkupContent(122, "<span class=\"text-red-500 italic\">Đã huỷ</span>");
+                            break;
+                        default:
+                            __builder.AddMarkupContent(123, "<span class=\"text-gray-400 italic\">---</span>");
+                            break;
+                    }
+                    __builder.CloseElement();
+                    __builder.CloseElement();
+                    stt++;
+                }
+            }
+            else
+            {
+                __builder.AddMarkupContent(124, "<tr><td colspan=\"9\" class=\"text-center text-gray-500 p-4\">Chưa có dữ liệu</td></tr>");
+            }
+            __builder.CloseElement();
+            __builder.CloseElement();
+
+            // Chi tiết đơn hàng
+            if (showHistory)
+            {
+                __builder.OpenElement(125, "div");
+                __builder.AddAttribute(126, "class", "modal-overlay");
+                __builder.OpenElement(127, "div");
+                __builder.AddAttribute(128, "class", "modal1");
+
+                __builder.OpenElement(129, "div");
+                __builder.AddAttribute(130, "class", "modal-header");
+                __builder.OpenElement(131, "h3");
+                __builder.AddMarkupContent(132, "Chi tiết đơn hàng #");
+                __builder.AddContent(133, selectedHoaDon?.Id);
+                __builder.CloseElement();
+                __builder.CloseElement();
+                __builder.AddMarkupContent(134, "\r\n\r\n            \r\n            ");
+
+                __builder.OpenElement(135, "div");
+                __builder.AddAttribute(136, "class", "order-info-grid");
+
+                __builder.OpenElement(137, "div");
+                __builder.AddAttribute(138, "class", "info-card");
+                __builder.AddMarkupContent(139, "<h4>Khách hàng</h4>\r\n                    ");
+                __builder.OpenElement(140, "div");
+                __builder.AddAttribute(141, "class", "info-value");
+                __builder.AddContent(142, KhachHang(selectedHoaDon?.KhachHangId));
+                __builder.CloseElement();
+                __builder.CloseElement();
+                __builder.AddMarkupContent(143, "\r\n\r\n                ");
+
+                __builder.OpenElement(144, "div");
+                __builder.AddAttribute(145, "class", "info-card");
+                __builder.AddMarkupContent(146, "<h4>Ngày đặt</h4>\r\n                    ");
+                __builder.OpenElement(147, "div");
+                __builder.AddAttribute(148, "class", "info-value");
+                __builder.AddContent(149, selectedHoaDon?.NgayTao.ToString("dd/MM/yyyy"));
+                __builder.CloseElement();
+                __builder.AddMarkupContent(150, "\r\n                    ");
+                __builder.OpenElement(151, "div");
+                __builder.AddAttribute(152, "class", "info-secondary");
+                __builder.AddContent(153, selectedHoaDon?.NgayTao.ToString("HH:mm"));
+                __builder.CloseElement();
+                __builder.CloseElement();
+                __builder.AddMarkupContent(154, "\r\n\r\n                ");
+
+                __builder.OpenElement(155, "div");
+                __builder.AddAttribute(156, "class", "info-card");
+                __builder.AddMarkupContent(157, "<h4>Loại đơn hàng</h4>\r\n                    ");
+                __builder.OpenElement(158, "div");
+                __builder.AddAttribute(159, "class", "info-value");
+                __builder.AddContent(160, selectedHoaDon?.LoaiHoaDon);
+                __builder.CloseElement();
+                __builder.AddMarkupContent(161, "\r\n                    ");
+                __builder.OpenElement(162, "div");
+                __builder.AddAttribute(163, "class", "info-secondary");
+                __builder.AddContent(164, selectedHoaDon?.LoaiHoaDon == "Online" ? "Đặt hàng trực tuyến" : "Tại quầy");
+                __builder.CloseElement();
+                __builder.CloseElement();
+                __builder.AddMarkupContent(165, "\r\n\r\n                ");
+
+                __builder.OpenElement(166, "div");
+                __builder.AddAttribute(167, "class", "info-card");
+                __builder.AddMarkupContent(168, "<h4>Trạng thái</h4>\r\n                    ");
+                __builder.OpenElement(169, "div");
+                __builder.AddAttribute(170, "class", "info-value");
+                __builder.OpenElement(171, "span");
+                __builder.AddAttribute(172, "class", "badge " + GetBadgeClass(selectedHoaDon?.TrangThai));
+                __builder.AddContent(173, selectedHoaDon?.TrangThai);
+                __builder.CloseElement();
+                __builder.CloseElement();
+                __builder.CloseElement();
+
+                __builder.CloseElement();
+                __builder.AddMarkupContent(174, "\r\n\r\n\r\n            ");
+
+                __builder.OpenElement(175, "div");
+                __builder.AddAttribute(176, "class", "total-summary");
+                __builder.OpenElement(177, "div");
+                __builder.AddAttribute(178, "class", "total-amount");
+                __builder.AddContent(179, selectedHoaDon?.TongTien.ToString("N0"));
+                __builder.AddMarkupContent(180, " đ");
+                __builder.CloseElement();
+                __builder.AddMarkupContent(181, "\r\n                ");
+                __builder.AddMarkupContent(182, "<div class=\"total-label\">Tổng giá trị đơn hàng</div>");
+                __builder.CloseElement();
+
+                if (selectedChiTiet?.Any() ?? false)
+                {
+                    int tongMon = selectedChiTiet.Sum(ct => ct.Soluong);
+                    __builder.OpenElement(183, "h4");
+                    __builder.AddAttribute(184, "class", "section-title");
+                    __builder.AddMarkupContent(185, "Chi tiết món ăn (");
+                    __builder.AddContent(186, tongMon);
+                    __builder.AddMarkupContent(187, " món)");
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(188, "\r\n                ");
+
+                    __builder.OpenElement(189, "div");
+                    __builder.AddAttribute(190, "class", "items-list");
+                    foreach (var monAn in MonAnTheoLichSu.Values.SelectMany(x => x))
+                    {
+                        __builder.OpenElement(191, "div");
+                        __builder.AddAttribute(192, "class", "item-row");
+
+                        __builder.OpenElement(193, "img");
+                        __builder.AddAttribute(194, "src", string.IsNullOrEmpty(monAn.DanhSachAnh?.FirstOrDefault()?.DuongDan)
+                            ? "/images/default-food.jpg"
+                            : monAn.DanhSachAnh.First().DuongDan);
+                        __builder.AddAttribute(195, "alt", monAn.MonAnId);
+                        __builder.AddAttribute(196, "class", "item-image");
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(197, "\r\n\r\n                            ");
+
+                        __builder.OpenElement(198, "div");
+                        __builder.AddAttribute(199, "class", "item-info item-info-badges");
+                        __builder.OpenElement(200, "div");
+                        __builder.AddAttribute(201, "class", "item-name");
+                        __builder.AddContent(202, monAn.Ten);
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(203, "\r\n                                ");
+                        __builder.OpenElement(204, "div");
+                        __builder.AddAttribute(205, "class", "item-name");
+                        __builder.AddContent(206, monAn.LoaiVi);
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(207, "\r\n                                ");
+                        __builder.OpenElement(208, "div");
+                        __builder.AddAttribute(209, "class", "item-name");
+                        __builder.AddContent(210, monAn.KichCo);
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(211, "\r\n                                ");
+                        __builder.OpenElement(212, "div");
+                        __builder.AddAttribute(213, "class", "item-name");
+                        __builder.AddContent(214, monAn.NguyenLieu);
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(215, "\r\n                                ");
+                        __builder.OpenElement(216, "div");
+                        __builder.AddAttribute(217, "class", "item-details");
+                        __builder.AddContent(218, monAn.Mota);
+                        __builder.CloseElement();
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(219, "\r\n\r\n                            ");
+
+                        __builder.OpenElement(220, "div");
+                        __builder.AddAttribute(221, "class", "item-quantity");
+                        __builder.AddContent(222, "x ");
+                        __builder.AddContent(223, monAn.SoLuongDat);
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(224, "\r\n                            ");
+
+                        __builder.OpenElement(225, "div");
+                        __builder.AddAttribute(226, "class", "item-price");
+                        __builder.AddContent(227, monAn.Gia.ToString("N0"));
+                        __builder.AddMarkupContent(228, " đ");
+                        __builder.CloseElement();
+
+                        __builder.CloseElement();
+                    }
+                    __builder.CloseElement();
+                }
+
+                __builder.AddMarkupContent(229, "<h4 class=\"section-title\">Lịch sử trạng thái</h4>");
+                if (selectedLichSu?.Any() ?? false)
+                {
+                    __builder.OpenElement(230, "div");
+                    __builder.AddAttribute(231, "class", "history-timeline");
+                    var lichSuMoiNhat = selectedLichSu
+                        .GroupBy(x => x.TrangThai)
+                        .Select(g => g.OrderByDescending(x => x.ThoiGian).First())
+                        .OrderByDescending(x => x.ThoiGian);
+                    foreach (var lichSu in lichSuMoiNhat)
+                    {
+                        __builder.OpenElement(232, "div");
+                        __builder.AddAttribute(233, "class", "history-item");
+                        __builder.OpenElement(234, "div");
+                        __builder.AddAttribute(235, "class", "history-status");
+                        __builder.AddContent(236, lichSu.TrangThai);
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(237, "\r\n                            ");
+                        __builder.OpenElement(238, "div");
+                        __builder.AddAttribute(239, "class", "history-time");
+                        __builder.AddContent(240, lichSu.ThoiGian.ToString("dd/MM/yyyy - HH:mm"));
+                        __builder.CloseElement();
+                        if (!string.IsNullOrEmpty(lichSu.LyDo))
+                        {
+                            __builder.OpenElement(241, "div");
+                            __builder.AddAttribute(242, "class", "history-reason");
+                            __builder.AddContent(243, lichSu.LyDo);
+                            __builder.CloseElement();
+                        }
+                        __builder.CloseElement();
+                    }
+                    __builder.CloseElement();
+                }
+                else
+                {
+                    __builder.AddMarkupContent(244, "<div class=\"empty-state\"><div style=\"font-size: 48px; color: #dee2e6; margin-bottom: 16px;\">📋</div>\r\n                    <p>Chưa có lịch sử trạng thái</p></div>");
+                }
+
+                __builder.OpenElement(245, "button");
+                __builder.AddAttribute(246, "class", "btn-close1");
+                __builder.AddAttribute(247, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => showHistory = false));
+                __builder.AddMarkupContent(248, "Đóng");
+                __builder.CloseElement();
+
+                __builder.CloseElement();
+                __builder.CloseElement();
+            }
+        }
+
+        string KhachHang(string khId)
+        {
+            if (khachHangDTOs.Find(x => x.Id == khId) != null)
+            {
+                return khachHangDTOs.Find(x => x.Id == khId).HoTen;
+            }
+            return "Khách lẻ";
+        }
+        protected override async Task OnInitializedAsync()
+        {
+            await TaiLai();
+        }
+        private async Task TaiLai()
+        {
+            var allHoaDon = await ApiService.GetAsync<List<HoaDon>>("HoaDon");
+            DanhSachChiTiet = await ApiService.GetAsync<List<HoaDonChiTietDTO>>("HoaDonChiTiet")
+                                 ?? new List<HoaDonChiTietDTO>();
+            var kh = await KhachHangService.GetAll();
+            khachHangDTOs = kh ?? new List<KhachHangDTO>();
+            ChiTietTheoHoaDon = DanhSachChiTiet
+                .GroupBy(ct => ct.HoaDonId)
+                .ToDictionary(
+                    g => g.Key,
+                    g => g.ToList()
+                );
+            DanhSachHoaDon = allHoaDon?
+            .Where(hd => string.IsNullOrEmpty(TuKhoa) ||
+                        (hd.KhachHang?.NguoiDung?.Ten.Contains(TuKhoa, StringComparison.OrdinalIgnoreCase) ?? false))
+            .ToList();
+
+            if (!string.IsNullOrEmpty(TrangThai) && TrangThai != "TẤT CẢ")
+            {
+                DanhSachHoaDon = DanhSachHoaDon.Where(hd => hd.TrangThai == TrangThai).ToList();
+            }
+        }
+
+
+
+        private async Task LocTheoTrangThai(string tt)
+        {
+            TrangThai = tt;
+            await TaiLai();
+        }
+        private string GetBadgeClass(string status)
+        {
+            return status switch
+            {
+                "Hoàn thành" => "badge-purple",
+                "Chờ xác nhận" => "badge-blue",
+                "Chờ giao" => "badge-orange",
+                "Vận chuyển" => "badge-blue",
+                "Đã giao" => "badge-green",
+                "Đã thanh toán" => "badge-green",
+                "Đã huỷ" => "badge-red",
+                _ => "badge-gray"
+            };
+        }
+        private async Task HuyDon(string hoaDonId)
+        {
+            var confirm = await JS.InvokeAsync<bool>("confirm", "Bạn có chắc muốn huỷ đơn hàng này không?");
+            if (confirm)
+            {
+                var hoaDon = await ApiService.GetbyId<HoaDon, string>(hoaDonId, "HoaDon");
+                if (hoaDon != null)
+                {
+                    hoaDon.TrangThai = "Đã huỷ";
+                    await ApiService.PutAsync("HoaDon", hoaDon);
+                    selectedChiTiet = await ChiTietHoaDonService.GetChiTiet(hoaDonId);
+                    foreach (var item in selectedChiTiet)
+                    {
+                        await HoaDonService.LichSuTrangThai(item.Id, "Đã huỷ", "Bán Hàng Online");
+                    }
+                    await TaiLai(); // reload danh sách
+                }
+            }
+        }
+        private async Task CapNhatTrangThai(string hoaDonId, string trangThaiMoi)
+        {
+            var confirm = await JS.InvokeAsync<bool>("confirm", "Bạn có chắc muốn xác nhận đơn hàng này không?");
+            if (!confirm) return;
+            var hoaDon = await ApiService.GetbyId<HoaDon, string>(hoaDonId, "HoaDon");
+            if (hoaDon == null) return;
+
+            selectedChiTiet = await ChiTietHoaDonService.GetChiTiet(hoaDonId);
+
+            // Xử lý tồn kho khi xác nhận đơn
+            if (hoaDon.TrangThai == "Chờ xác nhận")
+            {
+                foreach (var item in selectedChiTiet)
+                {
+                    var monAn = await GetChiTietMonAnService.GetAll();
+                    var monAnChiTiet = monAn.FirstOrDefault(x => x.Id == item.ChiTietMonAnId);
+                    if (monAnChiTiet != null)
+                    {
+                        if (monAnChiTiet.Soluong < item.Soluong)
+                        {
+                            await JS.InvokeVoidAsync("alert",
+                                $"Sản phẩm {monAnChiTiet.Ten} không đủ số lượng. Còn {monAnChiTiet.Soluong}, cần {item.Soluong}");
+                            return;
+                        }
+                        monAnChiTiet.Soluong -= item.Soluong;
+                        var res = await ApiService.PutAsync("ChiTietMonAn", _mapper.Map<ChiTietMonAn>(monAnChiTiet));
+                        if (!res)
+                        {
+                            await JS.InvokeVoidAsync("alert",
+                                $"Cập nhật tồn kho cho {monAnChiTiet.Ten} thất bại!");
+                            return;
+                        }
+                    }
+                }
+            }
+
+            // Đã giao → Hoàn thành nếu đã thanh toán
+            if (trangThaiMoi == "Đã giao")
+            {
+                var daThanhToan = selectedLichSu.Where(x => x.TrangThai == "Đã thanh toán");
+                if (daThanhToan.Any())
+                {
+                    hoaDon.TrangThai = "Hoàn thành";
+                    await ApiService.PutAsync("HoaDon", hoaDon);
+                    foreach (var item in selectedChiTiet)
+                    {
+                        await HoaDonService.LichSuTrangThai(item.Id, trangThaiMoi, "Bán Hàng Online");
+                        await HoaDonService.LichSuTrangThai(item.Id, "Hoàn thành", "Bán Hàng Online");
+                    }
+                    await TaiLai();
+                    return;
+                }
+            }
+
+            // Cập nhật trạng thái thường
+            hoaDon.TrangThai = trangThaiMoi;
+            await ApiService.PutAsync("HoaDon", hoaDon);
+            foreach (var item in selectedChiTiet)
+            {
+                await HoaDonService.LichSuTrangThai(item.Id, trangThaiMoi, "Bán Hàng Online");
+            }
+            await TaiLai();
+
+
+
+        }
+        private async Task XemChiTiet(string hoaDonId)
+        {
+            selectedHoaDon = DanhSachHoaDon.FirstOrDefault(x => x.Id == hoaDonId);
+            var ls = await HoaDonService.GetLichSu(hoaDonId);
+            selectedLichSu =
+            ls?.OrderByDescending(ls => ls.ThoiGian).ToList()
+            ?? new List<LichSuTrangThai>();
+
+            selectedChiTiet = await ChiTietHoaDonService.GetChiTiet(hoaDonId);
+            var chiTietMonAn = await GetChiTietMonAnService.GetAll();
+            MonAnTheoLichSu.Clear();
+            foreach (var hoaDonCt in selectedChiTiet)
+            {
+                var monAnChiTiet = chiTietMonAn.FirstOrDefault(ct => ct.Id == hoaDonCt.ChiTietMonAnId);
+                if (monAnChiTiet != null)
+                {
+                    monAnChiTiet.SoLuongDat = hoaDonCt.Soluong;
+                    MonAnTheoLichSu[hoaDonCt.Id] = new List<ChiTietMonAnDTO> { monAnChiTiet };
+
+                }
+            }
+
+            showHistory = true;
+        }
+
+    }
+
+}
