@@ -387,7 +387,7 @@ namespace Admin.Components.Pages.ThongKe
 				?.Count(hd =>
 					hd.NgayTao.Date >= startDate &&
 					hd.NgayTao.Date <= endDate &&
-					hd.TrangThai.Equals("đã hủy", StringComparison.OrdinalIgnoreCase)) ?? 0;
+					hd.TrangThai.Equals("đã huỷ", StringComparison.OrdinalIgnoreCase)) ?? 0;
 
 			// Returned Orders: Invoices where Status is "Hoàn thành" AND at least one detail item has TrangThai == false
 			returnedOrders = hoaDons
@@ -565,10 +565,10 @@ namespace Admin.Components.Pages.ThongKe
 			}
 
 			// 2. Calculate counts for each primary status from the relevantOrders
-			int cancelled = relevantOrders.Count(hd => hd.TrangThai.Equals("đã hủy", StringComparison.OrdinalIgnoreCase));
+			int cancelled = relevantOrders.Count(hd => hd.TrangThai.Equals("đã huỷ", StringComparison.OrdinalIgnoreCase));
 			int pendingConfirmation = relevantOrders.Count(hd => hd.TrangThai.Equals("chờ xác nhận", StringComparison.OrdinalIgnoreCase));
-			int pendingShipping = relevantOrders.Count(hd => hd.TrangThai.Equals("chờ giao hàng", StringComparison.OrdinalIgnoreCase));
-			int shipping = relevantOrders.Count(hd => hd.TrangThai.Equals("đang vận chuyển", StringComparison.OrdinalIgnoreCase));
+			int pendingShipping = relevantOrders.Count(hd => hd.TrangThai.Equals("chờ giao", StringComparison.OrdinalIgnoreCase));
+			int shipping = relevantOrders.Count(hd => hd.TrangThai.Equals("vận chuyển", StringComparison.OrdinalIgnoreCase));
 			int delivered = relevantOrders.Count(hd => hd.TrangThai.Equals("đã giao", StringComparison.OrdinalIgnoreCase));
 			int paid = relevantOrders.Count(hd => hd.TrangThai.Equals("đã thanh toán", StringComparison.OrdinalIgnoreCase));
 			int pendingPayment = relevantOrders.Count(hd => hd.TrangThai.Equals("chờ thanh toán", StringComparison.OrdinalIgnoreCase));

@@ -1,0 +1,5 @@
+namespace API.HeThong;
+
+public class XulyId
+{
+}

@@ -1,0 +1,7 @@
+namespace API.Models;
+
+public class ChucVu
+{
+    public Guid Id { get; set; }
+    public string Ten { get; set; }
+}

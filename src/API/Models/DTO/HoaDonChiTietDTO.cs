@@ -1,0 +1,10 @@
+namespace API.Models.DTO;
+
+public class HoaDonChiTietDTO
+{
+    public Guid Id { get; set; }
+    public Guid ChiTietMonAnId { get; set; }
+    public string HoaDonId { get; set; }
+    public int Soluong { get; set; }
+    public decimal ThanhTien { get; set; }
+}

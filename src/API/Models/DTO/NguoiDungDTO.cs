@@ -1,0 +1,11 @@
+namespace API.Models.DTO;
+
+public class NguoiDungDTO
+{
+    public Guid Id { get; set; }
+    public string Ho { get; set; }
+    public string Ten { get; set; }
+    public string Sdt { get; set; }
+    public string Gmail { get; set; }
+    public DateTime NgaySinh { get; set; }
+}

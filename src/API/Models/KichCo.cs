@@ -1,0 +1,8 @@
+namespace API.Models;
+
+public class KichCo
+{
+    public Guid Id { get; set; }
+    public string Ten { get; set; }
+    public string Mota { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace API.Models;
+
+public class LoaiVi
+{
+    public Guid Id { get; set; }
+    public string Ten { get; set; }
+    public string Mota { get; set; }
+}

@@ -1,0 +1,10 @@
+using API.Models.DTO;
+
+namespace Admin.Service.IService
+{
+    public interface IMonAnService
+    {
+        Task<List<MonAnDTO>> GetAll();
+        Task<string> GetIdMonAn();
+    }
+}

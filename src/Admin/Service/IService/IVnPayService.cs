@@ -1,0 +1,7 @@
+namespace Admin.Service.IService
+{
+    public interface IVnPayService
+    {
+        string CreatePaymentUrl(decimal amount, string txnRef, string orderInfo);
+    }
+}

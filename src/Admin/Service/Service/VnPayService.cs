@@ -1,0 +1,43 @@
+using System.Globalization;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using Admin.Service.IService;
+
+namespace Admin.Service.Service
+{
+    // URL thanh toán VNPay 2.1.0, ký HMAC-SHA512 bằng VnPay:HashSecret.
+    public class VnPayService : IVnPayService
+    {
+        private readonly IConfiguration _config;
+
+        public VnPayService(IConfiguration config)
+        {
+            _config = config;
+        }
+
+        public string CreatePaymentUrl(decimal amount, string txnRef, string orderInfo)
+        {
+            var vnPay = _config.GetSection("VnPay");
+            var thamSo = new SortedDictionary<string, string>(StringComparer.Ordinal)
+            {
+                ["vnp_Version"] = "2.1.0",
+                ["vnp_Command"] = "pay",
+                ["vnp_TmnCode"] = vnPay["TmnCode"],
+                ["vnp_Amount"] = ((long)(amount * 100)).ToString(CultureInfo.InvariantCulture),
+                ["vnp_CreateDate"] = DateTime.Now.ToString("yyyyMMddHHmmss"),
+                ["vnp_CurrCode"] = "VND",
+                ["vnp_IpAddr"] = IPAddress.Loopback.ToString(),
+                ["vnp_Locale"] = "vn",
+                ["vnp_OrderInfo"] = orderInfo,
+                ["vnp_OrderType"] = "other",
+                ["vnp_ReturnUrl"] = vnPay["ReturnUrl"],
+                ["vnp_TxnRef"] = txnRef
+            };
+            var query = string.Join("&", thamSo.Select(p => WebUtility.UrlEncode(p.Key) + "=" + WebUtility.UrlEncode(p.Value)));
+            using var hmac = new HMACSHA512(Encoding.UTF8.GetBytes(vnPay["HashSecret"]));
+            var hash = Convert.ToHexStringLower(hmac.ComputeHash(Encoding.UTF8.GetBytes(query)));
+            return $"{vnPay["BaseUrl"]}?{query}&vnp_SecureHash={hash}";
+        }
+    }
+}
