@@ -34,7 +34,7 @@ public partial class Program
         services.AddScoped<IChiTietMonAnService, ChiTietMonAnService>();
         services.AddScoped<IHoaDonService, HoaDonService>();
         services.AddScoped<IHoaDonChiTietService, HoaDonChiTietService>();
-        services.AddScoped<IUploadService, UploadService>();
+        services.AddSingleton<IUploadService>(new UploadService(Path.Combine(thuMucGoc, "wwwroot")));
         services.AddScoped<IVnPayService, VnPayService>();
         services.AddSingleton<XulyId>();
         services.AddSingleton<IXuLyDiaChi>(new XuLyDiaChi(thuMucGoc));

@@ -9,9 +9,9 @@ namespace Admin.Service.Service
         private const long KichThuocToiDa = 10 * 1024 * 1024;
         private readonly string _thuMuc;
 
-        public UploadService(IWebHostEnvironment env)
+        public UploadService(string thuMucWeb)
         {
-            _thuMuc = Path.Combine(env.WebRootPath, "uploads");
+            _thuMuc = Path.Combine(thuMucWeb, "uploads");
         }
 
         public async Task<UploadResult> UploadImageAsync(IBrowserFile file)

@@ -1,0 +1,80 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using ApiServer;
+using Bunit;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Http;
+
+namespace Admin.Tests;
+
+// Mỗi test: stand-in API chạy trong process (TestServer, dữ liệu seed mới), dịch vụ đăng ký như Program.cs,
+// ApiService thật gọi vào stand-in; JS (Swal.fire, confirm, localStorage) do test trả lời.
+public abstract class KiemThuTrang : BunitContext
+{
+    public static readonly string ThuMucAdmin = TimThuMucAdmin();
+
+    protected readonly WebApplication ApiApp;
+    protected readonly KhoApi Kho;
+    protected readonly TestServer ApiServer;
+    protected readonly IConfiguration Config;
+
+    protected KiemThuTrang()
+    {
+        var builder = WebApplication.CreateBuilder();
+        builder.WebHost.UseTestServer();
+        ApiApp = KhoApi.TaoUngDung(builder);
+        ApiApp.StartAsync().GetAwaiter().GetResult();
+        ApiServer = ApiApp.GetTestServer();
+        Kho = ApiApp.Services.GetRequiredService<KhoApi>();
+
+        Config = new ConfigurationBuilder().AddJsonFile(Path.Combine(ThuMucAdmin, "appsettings.json")).Build();
+        Services.AddSingleton(Config);
+        Program.DangKyDichVu(Services, Config, ThuMucAdmin);
+        Services.ConfigureAll<HttpClientFactoryOptions>(o =>
+            o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = ApiServer.CreateHandler()));
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    protected List<JsonObject> Rows(string res) => Kho.Doc(res);
+
+    protected JsonObject Row(string res, string id) => Kho.Doc(res, id);
+
+    // Nội dung (title + text) của mọi lần gọi Swal.fire / alert
+    protected List<string> ThongBao(string ham = "Swal.fire") =>
+        JSInterop.Invocations[ham].Select(i => JsonSerializer.Serialize(i.Arguments[0])).ToList();
+
+    protected void TraLoiConfirm(bool dongY) => JSInterop.Setup<bool>("confirm", _ => true).SetResult(dongY);
+
+    // Tìm và bấm trong cùng một lượt render (tránh nút đã bị render lại)
+    protected static void Bam<T>(IRenderedComponent<T> cut, string css) where T : Microsoft.AspNetCore.Components.IComponent =>
+        cut.InvokeAsync(() => cut.Find(css).Click()).GetAwaiter().GetResult();
+
+    protected void Cho(Action kiemTra) => WaitForAssertionSafe(kiemTra);
+
+    private static void WaitForAssertionSafe(Action kiemTra)
+    {
+        var han = DateTime.Now.AddSeconds(10);
+        while (true)
+        {
+            try { kiemTra(); return; }
+            catch (Exception) when (DateTime.Now < han) { Thread.Sleep(50); }
+        }
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        if (disposing) ApiApp.DisposeAsync().AsTask().Wait();
+    }
+
+    private static string TimThuMucAdmin()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "Program.slnx"))) dir = dir.Parent;
+        return Path.Combine(dir.FullName, "src", "Admin");
+    }
+}
