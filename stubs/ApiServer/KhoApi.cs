@@ -33,7 +33,7 @@ public class KhoApi
 
         app.MapGet("/api/{res}", (string res) => kho.Doc(res) is { } rows ? Results.Json(rows) : Results.NotFound());
         app.MapGet("/api/{res}/{id}", (string res, string id) => kho.Doc(res, id) is { } row ? Results.Json(row) : Results.NotFound());
-        app.MapPost("/api/{res}", (string res, JsonObject body) => kho.Them(res, body) is { } row ? Results.Json(row) : Results.NotFound());
+        app.MapPost("/api/{res}", (string res, JsonObject body) => kho.Them(res, body) is { } row ? Results.Json(row) : Results.Conflict());
         app.MapPut("/api/{res}", (string res, JsonObject body) => kho.Sua(res, body) ? Results.Ok() : Results.NotFound());
         app.MapDelete("/api/{res}/{id}", (string res, string id) => kho.Xoa(res, id) ? Results.Ok() : Results.NotFound());
         app.MapGet(DuongDanVnPay, (HttpRequest request) => Results.Redirect(kho.TraVeVnPay(request.Query)));
@@ -64,6 +64,7 @@ public class KhoApi
             if (!_kho.TryGetValue(res, out var rows)) return null;
             var id = Chuoi(body, "id");
             if (string.IsNullOrEmpty(id) || id == Guid.Empty.ToString()) body["id"] = Guid.NewGuid().ToString();
+            else if (Tim(res, id) != null) return null;
             if (res.Equals("HoaDon", StringComparison.OrdinalIgnoreCase) && body["ngayTao"] == null)
                 body["ngayTao"] = DateTime.Now;
             rows.Add(body);

@@ -1,5 +1,10 @@
 using Admin.Components.Pages.BanHang;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web;
 using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Admin.Tests;
@@ -50,5 +55,42 @@ public class BanHangTests : KiemThuTrang
         Assert.Equal(18, (int)Row("ChiTietMonAn", BanhMiNho)["soluong"]);
         Assert.Equal(14, (int)Row("ChiTietMonAn", TraSua)["soluong"]);
         Cho(() => Assert.All(chiTiet, c => Assert.Single(Rows("LichSuTrangThai"), l => (string)l["hoaDonChiTietId"] == (string)c["id"])));
+    }
+
+    [Fact]
+    public async Task ThanhToanQR_QuaCongVnPay_VeTrangKetQua()
+    {
+        var cut = MoDonMoi();
+        ThemSanPham(cut, "Trà sữa trân châu");
+        cut.InvokeAsync(() => cut.FindAll(".payment-method button").Single(b => b.TextContent.Contains("Quét QR")).Click()).GetAwaiter().GetResult();
+        Bam(cut, ".confirm-btn");
+
+        var nav = Services.GetRequiredService<NavigationManager>();
+        Cho(() => Assert.StartsWith(Config["VnPay:BaseUrl"], nav.Uri));
+        var url = new Uri(nav.Uri);
+        var query = HttpUtility.ParseQueryString(url.Query);
+        Assert.Equal("3500000", query["vnp_Amount"]);
+        Assert.Equal(Config["VnPay:ReturnUrl"], query["vnp_ReturnUrl"]);
+        var daKy = url.Query.TrimStart('?').Split("&vnp_SecureHash=")[0];
+        using var hmac = new HMACSHA512(Encoding.UTF8.GetBytes(Config["VnPay:HashSecret"]));
+        Assert.Equal(Convert.ToHexStringLower(hmac.ComputeHash(Encoding.UTF8.GetBytes(daKy))), query["vnp_SecureHash"]);
+
+        async Task<IRenderedComponent<Payment>> QuaCong()
+        {
+            var traVe = (await ApiServer.CreateClient().GetAsync(url.PathAndQuery)).Headers.Location;
+            Assert.StartsWith(Config["VnPay:ReturnUrl"], traVe.ToString());
+            nav.NavigateTo("payment-result" + traVe.Query);
+            return Render<Payment>();
+        }
+
+        var thatBai = await QuaCong();
+        Assert.Contains("Thanh toán thất bại!", thatBai.Markup);
+        Assert.Contains(query["vnp_TxnRef"], thatBai.Markup);
+
+        Kho.VnPayDaThanhToan = true;
+        var thanhCong = await QuaCong();
+        Assert.Contains("Thanh toán thành công!", thanhCong.Markup);
+        Cho(() => Assert.Contains(JSInterop.Invocations["localStorage.setItem"],
+            i => (string)i.Arguments[0] == "status" && ((string)i.Arguments[1]).Contains("success")));
     }
 }

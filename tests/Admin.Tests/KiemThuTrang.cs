@@ -37,7 +37,10 @@ public abstract class KiemThuTrang : BunitContext
         Services.ConfigureAll<HttpClientFactoryOptions>(o =>
             o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = ApiServer.CreateHandler()));
         JSInterop.Mode = JSRuntimeMode.Loose;
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
     }
+
+    private static readonly JsonSerializerOptions TiengViet = new() { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     protected List<JsonObject> Rows(string res) => Kho.Doc(res);
 
@@ -45,13 +48,17 @@ public abstract class KiemThuTrang : BunitContext
 
     // Nội dung (title + text) của mọi lần gọi Swal.fire / alert
     protected List<string> ThongBao(string ham = "Swal.fire") =>
-        JSInterop.Invocations[ham].Select(i => JsonSerializer.Serialize(i.Arguments[0])).ToList();
+        JSInterop.Invocations[ham].Select(i => JsonSerializer.Serialize(i.Arguments[0], TiengViet)).ToList();
 
     protected void TraLoiConfirm(bool dongY) => JSInterop.Setup<bool>("confirm", _ => true).SetResult(dongY);
 
     // Tìm và bấm trong cùng một lượt render (tránh nút đã bị render lại)
     protected static void Bam<T>(IRenderedComponent<T> cut, string css) where T : Microsoft.AspNetCore.Components.IComponent =>
-        cut.InvokeAsync(() => cut.Find(css).Click()).GetAwaiter().GetResult();
+        Lam(cut, () => cut.Find(css).Click());
+
+    // Chạy thao tác trên luồng render của component
+    protected static void Lam<T>(IRenderedComponent<T> cut, Action thaoTac) where T : Microsoft.AspNetCore.Components.IComponent =>
+        cut.InvokeAsync(thaoTac).GetAwaiter().GetResult();
 
     protected void Cho(Action kiemTra) => WaitForAssertionSafe(kiemTra);
 

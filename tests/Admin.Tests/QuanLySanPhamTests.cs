@@ -1,0 +1,119 @@
+using Admin.Components.Pages.QuanLySanPham;
+using API.Models.DTO;
+using Bunit;
+using Microsoft.AspNetCore.Components.Forms;
+using Xunit;
+
+namespace Admin.Tests;
+
+public class QuanLySanPhamTests : KiemThuTrang
+{
+    private const string TheLoaiBanhMi = "e0000000-0000-0000-0000-000000000001";
+    private const string KichCoNho = "b2000000-0000-0000-0000-000000000001";
+    private const string BanhMiNho = "90000000-0000-0000-0000-000000000001";
+
+    private static List<string> TenThe(IRenderedComponent<QuanLySanPham> cut) =>
+        cut.FindAll(".product-card .product-title").Select(e => e.TextContent).ToList();
+
+    [Fact]
+    public void DanhSachMonAn_TimKiemVaLocTrangThai()
+    {
+        var traSua = Row("MonAn", "MA002");
+        traSua["trangThai"] = false;
+        Kho.Sua("MonAn", traSua);
+        var cut = Render<QuanLySanPham>();
+        cut.WaitForAssertion(() => Assert.Equal(2, TenThe(cut).Count));
+
+        Lam(cut, () => cut.Find(".search-box input").Input("trà sữa"));
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "Trà sữa trân châu" }, TenThe(cut)));
+        Lam(cut, () => cut.Find(".search-box input").Input(""));
+        Bam(cut, ".stat-card.inactive");
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "Trà sữa trân châu" }, TenThe(cut)));
+        Bam(cut, ".stat-card.active");
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "Bánh mì thịt" }, TenThe(cut)));
+        Assert.Contains("1", cut.Find(".stat-card.inactive h3").TextContent);
+    }
+
+    [Fact]
+    public void ThemMonAn_LuuMonChiTietVaAnh()
+    {
+        var cut = Render<ThemMonAn>();
+        cut.WaitForAssertion(() => Assert.Contains("Nhỏ", cut.Find("select#kichco").TextContent));
+        cut.WaitForAssertion(() => Assert.Contains("Bánh mì", cut.FindAll("select#loaivi")[0].TextContent));
+        Lam(cut, () => cut.Find(".form-section input").Input("Bánh bao"));
+        Lam(cut, () => cut.Find(".form-section input").Change("Bánh bao"));
+        Lam(cut, () => cut.FindAll("select#loaivi")[0].Change(TheLoaiBanhMi));
+        Lam(cut, () => cut.Find("select#kichco").Change(KichCoNho));
+        Lam(cut, () => cut.Find("input[placeholder='Số lượng']").Change("10"));
+        Lam(cut, () => cut.Find("input[placeholder='Giá']").Change("25000"));
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 1, 2, 3 }, "banhbao.png"));
+        cut.WaitForAssertion(() => Assert.Contains("1 ảnh", cut.Markup));
+        Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
+        Bam(cut, "button[type=submit]");
+
+        Cho(() => Assert.Single(Rows("MonAn"), m => (string)m["ten"] == "Bánh bao"));
+        var monAn = Rows("MonAn").Single(m => (string)m["ten"] == "Bánh bao");
+        Assert.Equal("Bánh mì", (string)monAn["theLoai"]);
+        Cho(() => Assert.Single(Rows("ChiTietMonAn"), c => (string)c["monAnId"] == (string)monAn["id"]));
+        var chiTiet = Rows("ChiTietMonAn").Single(c => (string)c["monAnId"] == (string)monAn["id"]);
+        Assert.Equal(10, (int)chiTiet["soluong"]);
+        Assert.Equal(25000m, (decimal)chiTiet["gia"]);
+        Assert.Equal("Nhỏ", (string)chiTiet["kichCo"]);
+        Cho(() => Assert.Single(Rows("Anh"), a => (string)a["chiTietMonAnId"] == (string)chiTiet["id"]));
+        var anh = Rows("Anh").Single();
+        Assert.StartsWith("/uploads/", (string)anh["duongDan"]);
+        File.Delete(Path.Combine(ThuMucAdmin, "wwwroot", "uploads", (string)anh["ten"]));
+    }
+
+    [Fact]
+    public void SuaMonAn_VaDoiTrangThaiChiTiet()
+    {
+        TraLoiConfirm(true);
+        var cut = Render<DanhSachChiTietMonAn>(p => p.Add(c => c.MonAnId, "MA001"));
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".detail-card").Count));
+        Bam(cut, ".action-btn.btn-edit");
+        cut.Find(".product-title-input").Change("Bánh mì đặc biệt");
+        Bam(cut, ".action-btn.btn-save");
+        Cho(() => Assert.Equal("Bánh mì đặc biệt", (string)Row("MonAn", "MA001")["ten"]));
+
+        cut.InvokeAsync(() => cut.FindAll(".detail-card").First(c => c.TextContent.Contains("20")).QuerySelector(".btn-delete").Click()).GetAwaiter().GetResult();
+        Cho(() => Assert.False((bool)Row("ChiTietMonAn", BanhMiNho)["trangThai"]));
+    }
+
+    [Fact]
+    public void ThemChiTiet_CungThuocTinhCongSoLuong_ThieuThuocTinhHoacMaMonThiBaoLoi()
+    {
+        var danhSach = new List<ChiTietMonAnDTO>();
+        var cut = Render<ThemChiTietMonAn>(p => p.Add(c => c.DanhSachChiTiet, danhSach).Add(c => c.MonAnId, "MA009"));
+        cut.WaitForAssertion(() => Assert.Contains("Nhỏ", cut.Find("select#kichco").TextContent));
+        void Them(string soLuong)
+        {
+            cut.Find("select#kichco").Change(KichCoNho);
+            cut.Find("input[placeholder='Số lượng']").Change(soLuong);
+            cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click()).GetAwaiter().GetResult();
+        }
+        Them("5");
+        Them("3");
+        Assert.Equal(8, Assert.Single(danhSach).Soluong);
+
+        cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click()).GetAwaiter().GetResult();
+        Assert.Contains("Vui lòng thêm thuộc tính", ThongBao("alert").Last());
+        Assert.Single(danhSach);
+
+        var khongMa = Render<ThemChiTietMonAn>(p => p.Add(c => c.DanhSachChiTiet, danhSach).Add(c => c.MonAnId, ""));
+        khongMa.InvokeAsync(() => khongMa.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click()).GetAwaiter().GetResult();
+        Assert.Contains("Vui lòng nhập thông tin món ăn trước", ThongBao("alert").Last());
+        Assert.Single(danhSach);
+    }
+
+    [Fact]
+    public void ThemTheLoaiTenRong_BaoLoiKhongLuu()
+    {
+        var cut = Render<ThemMonAn>();
+        cut.WaitForAssertion(() => Assert.Contains("Bánh mì", cut.FindAll("select#loaivi")[0].TextContent));
+        Bam(cut, ".form-section .btn-add");
+        cut.InvokeAsync(() => cut.FindAll(".modal-box button").First(b => b.TextContent == "Thêm").Click()).GetAwaiter().GetResult();
+        Assert.Contains("❌ Lỗi khi thêm TheLoai", cut.Find(".modal-box").TextContent);
+        Assert.Equal(2, Rows("TheLoai").Count);
+    }
+}
