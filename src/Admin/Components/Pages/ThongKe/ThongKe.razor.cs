@@ -360,7 +360,7 @@ namespace Admin.Components.Pages.ThongKe
 					(hd.TrangThai?.Equals("đã giao", StringComparison.OrdinalIgnoreCase) == true ||
 					 hd.TrangThai?.Equals("đã thanh toán", StringComparison.OrdinalIgnoreCase) == true ||
 					 hd.TrangThai?.Equals("hoàn thành", StringComparison.OrdinalIgnoreCase) == true ||
-					 hd.TrangThai?.Equals("trả hàng", StringComparison.OrdinalIgnoreCase) == false)
+					 hd.TrangThai?.Equals("trả hàng", StringComparison.OrdinalIgnoreCase) == true)
 				)
 				.Sum(hd => hd.TongTienSauKhiGiam) ?? 0;
 
