@@ -39,7 +39,7 @@ public class BanHangTests : KiemThuTrang
         ThemSanPham(cut, "Bánh mì thịt");
         Bam(cut, ".increase-btn");
         ThemSanPham(cut, "Trà sữa trân châu");
-        cut.Find(".cash-payment input").Input("75000");
+        Lam(cut, () => cut.Find(".cash-payment input").Input("75000"));
         Bam(cut, ".confirm-btn");
 
         Cho(() => Assert.Equal(3, Rows("HoaDon").Count));
@@ -62,7 +62,7 @@ public class BanHangTests : KiemThuTrang
     {
         var cut = MoDonMoi();
         ThemSanPham(cut, "Trà sữa trân châu");
-        cut.InvokeAsync(() => cut.FindAll(".payment-method button").Single(b => b.TextContent.Contains("Quét QR")).Click()).GetAwaiter().GetResult();
+        Lam(cut, () => cut.FindAll(".payment-method button").Single(b => b.TextContent.Contains("Quét QR")).Click());
         Bam(cut, ".confirm-btn");
 
         var nav = Services.GetRequiredService<NavigationManager>();

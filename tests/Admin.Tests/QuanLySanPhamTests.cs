@@ -72,11 +72,11 @@ public class QuanLySanPhamTests : KiemThuTrang
         var cut = Render<DanhSachChiTietMonAn>(p => p.Add(c => c.MonAnId, "MA001"));
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".detail-card").Count));
         Bam(cut, ".action-btn.btn-edit");
-        cut.Find(".product-title-input").Change("Bánh mì đặc biệt");
+        Lam(cut, () => cut.Find(".product-title-input").Change("Bánh mì đặc biệt"));
         Bam(cut, ".action-btn.btn-save");
         Cho(() => Assert.Equal("Bánh mì đặc biệt", (string)Row("MonAn", "MA001")["ten"]));
 
-        cut.InvokeAsync(() => cut.FindAll(".detail-card").First(c => c.TextContent.Contains("20")).QuerySelector(".btn-delete").Click()).GetAwaiter().GetResult();
+        Lam(cut, () => cut.FindAll(".detail-card").First(c => c.TextContent.Contains("20")).QuerySelector(".btn-delete").Click());
         Cho(() => Assert.False((bool)Row("ChiTietMonAn", BanhMiNho)["trangThai"]));
     }
 
@@ -88,20 +88,20 @@ public class QuanLySanPhamTests : KiemThuTrang
         cut.WaitForAssertion(() => Assert.Contains("Nhỏ", cut.Find("select#kichco").TextContent));
         void Them(string soLuong)
         {
-            cut.Find("select#kichco").Change(KichCoNho);
-            cut.Find("input[placeholder='Số lượng']").Change(soLuong);
-            cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click()).GetAwaiter().GetResult();
+            Lam(cut, () => cut.Find("select#kichco").Change(KichCoNho));
+            Lam(cut, () => cut.Find("input[placeholder='Số lượng']").Change(soLuong));
+            Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
         }
         Them("5");
         Them("3");
         Assert.Equal(8, Assert.Single(danhSach).Soluong);
 
-        cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click()).GetAwaiter().GetResult();
+        Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
         Assert.Contains("Vui lòng thêm thuộc tính", ThongBao("alert").Last());
         Assert.Single(danhSach);
 
         var khongMa = Render<ThemChiTietMonAn>(p => p.Add(c => c.DanhSachChiTiet, danhSach).Add(c => c.MonAnId, ""));
-        khongMa.InvokeAsync(() => khongMa.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click()).GetAwaiter().GetResult();
+        Lam(khongMa, () => khongMa.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
         Assert.Contains("Vui lòng nhập thông tin món ăn trước", ThongBao("alert").Last());
         Assert.Single(danhSach);
     }
@@ -112,7 +112,7 @@ public class QuanLySanPhamTests : KiemThuTrang
         var cut = Render<ThemMonAn>();
         cut.WaitForAssertion(() => Assert.Contains("Bánh mì", cut.FindAll("select#loaivi")[0].TextContent));
         Bam(cut, ".form-section .btn-add");
-        cut.InvokeAsync(() => cut.FindAll(".modal-box button").First(b => b.TextContent == "Thêm").Click()).GetAwaiter().GetResult();
+        Lam(cut, () => cut.FindAll(".modal-box button").First(b => b.TextContent == "Thêm").Click());
         Assert.Contains("❌ Lỗi khi thêm TheLoai", cut.Find(".modal-box").TextContent);
         Assert.Equal(2, Rows("TheLoai").Count);
     }

@@ -24,14 +24,14 @@ public class ThongKeTests : KiemThuTrang
         var cut = Render<ThongKe>();
 
         cut.WaitForAssertion(() => Assert.Contains(60000m.ToString("N0"), cut.Find(".stat-card.today .stat-value").TextContent));
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "Bánh mì thịt x3" }, BanChay(cut)));
         var homNay = cut.Find(".stat-card.today .stat-detail").TextContent;
         Assert.Contains("Sản phẩm 3", homNay);
         Assert.Contains("Đơn thành công 1", homNay);
         Assert.Contains("Đơn huỷ 1", homNay);
-        Assert.Equal(new[] { "Bánh mì thịt x3" }, BanChay(cut));
         Assert.Contains("Đã huỷ (50)", cut.Markup);
 
         Lam(cut, () => cut.FindAll(".filter-btn").Single(b => b.TextContent == "NĂM").Click());
-        Assert.Equal(new[] { "Bánh mì thịt x3", "Trà sữa trân châu x1" }, BanChay(cut));
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "Bánh mì thịt x3", "Trà sữa trân châu x1" }, BanChay(cut)));
     }
 }
