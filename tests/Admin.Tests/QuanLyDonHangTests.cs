@@ -41,4 +41,46 @@ public class QuanLyDonHangTests : KiemThuTrang
         var lichSu = cut.FindAll(".history-status").Select(e => e.TextContent).ToList();
         Assert.Equal(new[] { "Chờ giao", "Chờ xác nhận" }, lichSu);
     }
+
+    [Fact]
+    public void ThieuTonKho_BaoLoiKhongDoiGi()
+    {
+        TraLoiConfirm(true);
+        var banhMi = Row("ChiTietMonAn", BanhMiNho);
+        banhMi["soluong"] = 1;
+        Kho.Sua("ChiTietMonAn", banhMi);
+        var cut = MoTrang();
+        BamTrongDong(cut, "HD001", "Xác nhận");
+        Cho(() => Assert.Contains("không đủ số lượng", ThongBao("alert").Single()));
+        Assert.Equal("Chờ xác nhận", (string)Row("HoaDon", "HD001")["trangThai"]);
+        Assert.Equal(1, (int)Row("ChiTietMonAn", BanhMiNho)["soluong"]);
+        Assert.Equal(2, Rows("LichSuTrangThai").Count);
+    }
+
+    [Fact]
+    public void HuyDon_DaHuy_GhiLichSu()
+    {
+        TraLoiConfirm(true);
+        var cut = MoTrang();
+        BamTrongDong(cut, "HD001", "Huỷ");
+        Cho(() => Assert.Equal("Đã huỷ", (string)Row("HoaDon", "HD001")["trangThai"]));
+        Cho(() => Assert.Contains(Rows("LichSuTrangThai"), l => (string)l["hoaDonChiTietId"] == ChiTietHD001 && (string)l["trangThai"] == "Đã huỷ"));
+        Assert.Equal(20, (int)Row("ChiTietMonAn", BanhMiNho)["soluong"]);
+    }
+
+    [Fact]
+    public void TimTheoTenKhach_VaTabTrangThai()
+    {
+        var cut = MoTrang();
+        Lam(cut, () => cut.Find(".search-row input").Input("bình"));
+        Lam(cut, () => cut.FindAll(".search-row button").First().Click());
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "HD001" }, MaDon(cut)));
+        Lam(cut, () => cut.Find(".search-row input").Input(""));
+
+        foreach (var (tab, ma) in new[] { ("Hoàn thành", new[] { "HD002" }), ("Chờ xác nhận", new[] { "HD001" }), ("Đã huỷ", new string[0]), ("TẤT CẢ", new[] { "HD001", "HD002" }) })
+        {
+            Lam(cut, () => cut.FindAll(".tabs button").Single(b => b.TextContent == tab).Click());
+            cut.WaitForAssertion(() => Assert.Equal(ma, MaDon(cut)));
+        }
+    }
 }
