@@ -31,8 +31,8 @@ public class BanHangTests : KiemThuTrang
     {
         Bam(cut, ".order-actions .add-btn");
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".product-select-item")));
-        cut.InvokeAsync(() => cut.FindAll(".product-select-item").First(e => e.Closest(".product-group").QuerySelector(".product-title").TextContent.Trim() == ten)
-            .QuerySelector(".add-btn").Click()).GetAwaiter().GetResult();
+        Lam(cut, () => cut.FindAll(".product-select-item").First(e => e.Closest(".product-group").QuerySelector(".product-title").TextContent.Trim() == ten)
+            .QuerySelector(".add-btn").Click());
     }
 
     [Fact]

@@ -60,9 +60,8 @@ public abstract class KiemThuTrang : BunitContext
     protected static void Lam<T>(IRenderedComponent<T> cut, Action thaoTac) where T : Microsoft.AspNetCore.Components.IComponent =>
         cut.InvokeAsync(thaoTac).GetAwaiter().GetResult();
 
-    protected void Cho(Action kiemTra) => WaitForAssertionSafe(kiemTra);
-
-    private static void WaitForAssertionSafe(Action kiemTra)
+    // Chờ đến khi điều kiện (thường là dữ liệu trong stand-in) đúng, tối đa 10 giây
+    protected static void Cho(Action kiemTra)
     {
         var han = DateTime.Now.AddSeconds(10);
         while (true)

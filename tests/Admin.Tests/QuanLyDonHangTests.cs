@@ -18,8 +18,8 @@ public class QuanLyDonHangTests : KiemThuTrang
     }
 
     private static void BamTrongDong(IRenderedComponent<QuanLyDonHang> cut, string maDon, string nut) =>
-        cut.InvokeAsync(() => cut.FindAll("tr.border-b").Single(r => r.TextContent.Contains(maDon))
-            .QuerySelectorAll("button").First(b => b.TextContent.Contains(nut)).Click()).GetAwaiter().GetResult();
+        Lam(cut, () => cut.FindAll("tr.border-b").Single(r => r.TextContent.Contains(maDon))
+            .QuerySelectorAll("button").First(b => b.TextContent.Contains(nut)).Click());
 
     private static List<string> MaDon(IRenderedComponent<QuanLyDonHang> cut) =>
         cut.FindAll("tr.border-b").Select(r => r.Children[1].TextContent.Trim()).ToList();
