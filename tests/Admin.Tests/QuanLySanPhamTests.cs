@@ -38,8 +38,9 @@ public class QuanLySanPhamTests : KiemThuTrang
     public void ThemMonAn_LuuMonChiTietVaAnh()
     {
         var cut = Render<ThemMonAn>();
-        cut.WaitForAssertion(() => Assert.Contains("Nhỏ", cut.Find("select#kichco").TextContent));
-        cut.WaitForAssertion(() => Assert.Contains("Bánh mì", cut.FindAll("select#loaivi")[0].TextContent));
+        // Chờ danh sách tải sau cùng của trang và của form chi tiết (lượt render sau đó sẽ đặt lại form chi tiết)
+        cut.WaitForAssertion(() => Assert.Contains("Sunbeam", cut.Find("select#thuonghieu").TextContent));
+        cut.WaitForAssertion(() => Assert.Contains("Thịt heo", cut.Find("select#donggoi").TextContent));
         Lam(cut, () => cut.Find(".form-section input").Input("Bánh bao"));
         Lam(cut, () => cut.Find(".form-section input").Change("Bánh bao"));
         Lam(cut, () => cut.FindAll("select#loaivi")[0].Change(TheLoaiBanhMi));
