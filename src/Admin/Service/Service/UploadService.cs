@@ -20,9 +20,10 @@ namespace Admin.Service.Service
             {
                 Directory.CreateDirectory(_thuMuc);
                 var fileName = Guid.NewGuid().ToString("N") + Path.GetExtension(file.Name);
+                await using (var doc = file.OpenReadStream(KichThuocToiDa))
                 await using (var luu = File.Create(Path.Combine(_thuMuc, fileName)))
                 {
-                    await file.OpenReadStream(KichThuocToiDa).CopyToAsync(luu);
+                    await doc.CopyToAsync(luu);
                 }
                 return new UploadResult { Url = "/uploads/" + fileName, FileName = fileName };
             }
