@@ -40,6 +40,7 @@ public class BanHangTests : KiemThuTrang
     {
         var cut = MoDonMoi();
         ThemSanPham(cut, "Bánh mì thịt");
+        Assert.Contains("Nguyên liệu: Thịt heo", cut.Find(".order-item .order-size").TextContent);
         Bam(cut, ".increase-btn");
         ThemSanPham(cut, "Trà sữa trân châu");
         Lam(cut, () => cut.Find(".cash-payment input").Input("75000"));
@@ -65,6 +66,8 @@ public class BanHangTests : KiemThuTrang
     {
         var cut = MoDonMoi();
         ThemSanPham(cut, "Trà sữa trân châu");
+        Lam(cut, () => cut.Find("#voucher").Change("GG001"));
+        cut.WaitForAssertion(() => Assert.Contains(Tien(31500), Tong(cut)));
         Lam(cut, () => cut.FindAll(".payment-method button").Single(b => b.TextContent.Contains("Quét QR")).Click());
         Bam(cut, ".confirm-btn");
 
@@ -72,7 +75,7 @@ public class BanHangTests : KiemThuTrang
         Cho(() => Assert.StartsWith(Config["VnPay:BaseUrl"], nav.Uri));
         var url = new Uri(nav.Uri);
         var query = HttpUtility.ParseQueryString(url.Query);
-        Assert.Equal("3500000", query["vnp_Amount"]);
+        Assert.Equal("3150000", query["vnp_Amount"]);
         Assert.Equal(Config["VnPay:ReturnUrl"], query["vnp_ReturnUrl"]);
         var daKy = url.Query.TrimStart('?').Split("&vnp_SecureHash=")[0];
         using var hmac = new HMACSHA512(Encoding.UTF8.GetBytes(Config["VnPay:HashSecret"]));
@@ -95,6 +98,15 @@ public class BanHangTests : KiemThuTrang
         Assert.Contains("Thanh toán thành công!", thanhCong.Markup);
         Cho(() => Assert.Contains(JSInterop.Invocations["localStorage.setItem"],
             i => (string)i.Arguments[0] == "status" && ((string)i.Arguments[1]).Contains("success")));
+
+        // Payment chuyển về /banhang: trang mở lại với đơn và trạng thái đã lưu, ghi nhận hoá đơn
+        string DaLuu(string khoa) => (string)JSInterop.Invocations["localStorage.setItem"].Last(i => (string)i.Arguments[0] == khoa).Arguments[1];
+        JSInterop.Setup<string>("localStorage.getItem", "banhang_orders").SetResult(DaLuu("banhang_orders"));
+        JSInterop.Setup<string>("localStorage.getItem", "status").SetResult(DaLuu("status"));
+        Render<BanHang>();
+        Cho(() => Assert.Equal(3, Rows("HoaDon").Count));
+        Assert.Equal("GG001", (string)Rows("HoaDon").Last()["giamGiaId"]);
+        Assert.Equal(31500m, (decimal)Rows("HoaDon").Last()["tongTienSauKhiGiam"]);
     }
 
     private static string Tong(IRenderedComponent<BanHang> cut) => cut.Find(".order-row.total").TextContent;
@@ -137,6 +149,15 @@ public class BanHangTests : KiemThuTrang
 
         ChonVoucher("GG009");
         cut.WaitForAssertion(() => Assert.Contains(Tien(35000), Tong(cut)));
+
+        // Voucher theo đơn của nó: đơn mới không được giảm, quay lại đơn một thì vẫn còn
+        Bam(cut, ".order-tabs .create-order-btn");
+        ThemSanPham(cut, "Bánh mì thịt");
+        cut.WaitForAssertion(() => Assert.Contains(Tien(20000), Tong(cut)));
+        Assert.Null(cut.Find("#voucher").GetAttribute("value"));
+        Lam(cut, () => cut.FindAll(".order-tab")[0].Click());
+        cut.WaitForAssertion(() => Assert.Contains(Tien(35000), Tong(cut)));
+        Assert.Equal("GG009", cut.Find("#voucher").GetAttribute("value"));
         Lam(cut, () => cut.Find(".cash-payment input").Input("35000"));
         Bam(cut, ".confirm-btn");
         Cho(() => Assert.Equal(3, Rows("HoaDon").Count));
@@ -145,6 +166,13 @@ public class BanHangTests : KiemThuTrang
         Assert.Equal(40000m, (decimal)hoaDon["tongTien"]);
         Assert.Equal(35000m, (decimal)hoaDon["tongTienSauKhiGiam"]);
         Assert.Equal(1, (int)Row("GiamGia", "GG009")["daSuDung"]);
+
+        cut.WaitForAssertion(() => Assert.Contains(Tien(20000), Tong(cut)));
+        Lam(cut, () => cut.Find(".cash-payment input").Input("20000"));
+        Bam(cut, ".confirm-btn");
+        Cho(() => Assert.Equal(4, Rows("HoaDon").Count));
+        Assert.Null((string)Rows("HoaDon").Last()["giamGiaId"]);
+        Assert.Equal(20000m, (decimal)Rows("HoaDon").Last()["tongTienSauKhiGiam"]);
     }
 
     [Fact]
@@ -229,6 +257,7 @@ public class BanHangTests : KiemThuTrang
     public void ChonKhachHang_TimKiem_KhongChonKhachNgung_ChonDiaChiDienGiaoHang()
     {
         var cut = MoDonMoi();
+        ThemSanPham(cut, "Bánh mì thịt");
         Bam(cut, ".choose-customer-btn");
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".customer-select-item").Count));
         Lam(cut, () => cut.Find(".customer-search").Input("098765"));
@@ -248,6 +277,12 @@ public class BanHangTests : KiemThuTrang
         Assert.Equal("Phường Thạch Thang", cut.Find("#XaPhuongThiTran").GetAttribute("value"));
         Assert.Equal("5 Bạch Đằng", cut.Find(".address-detail-input").GetAttribute("value"));
         Assert.Empty(cut.FindAll(".address-select-item"));
+
+        // Bán giao hàng cho khách đã chọn tạo một khách hàng mới, đang hoạt động
+        Lam(cut, () => cut.Find(".cash-payment input").Input("40000"));
+        Bam(cut, ".confirm-btn");
+        Cho(() => Assert.Equal(3, Rows("KhachHang").Count));
+        Assert.True((bool)Rows("KhachHang").Last()["trangThai"]);
     }
 
     [Fact]

@@ -8,6 +8,6 @@ public class KhachHangDTO
     public string Ten { get; set; }
     public string HoTen { get; set; }
     public string Sdt { get; set; }
-    public bool TrangThai { get; set; }
+    public bool TrangThai { get; set; } = true;
     public List<DiaChiDTO> DiaChis { get; set; }
 }

@@ -439,6 +439,7 @@ namespace Admin.Components.Pages.BanHang
                 builder.AddAttribute(224, "type", "text");
                 builder.AddAttribute(225, "class", "voucher-input");
                 builder.AddAttribute(226, "placeholder", "Phiếu giảm giá");
+                builder.AddAttribute(226, "value", CurrentOrder.ThongTinHoaDon.GiamGiaId);
                 builder.CloseElement();
                 builder.OpenElement(227, "datalist");
                 builder.AddAttribute(228, "id", "PhieuGiamGia");
@@ -715,6 +716,7 @@ namespace Admin.Components.Pages.BanHang
                     KichCoId = item.KichCoId,
                     NhaCungCapId = item.NhaCungCapId,
                     NguyenLieuId = item.NguyenLieuId,
+                    NguyenLieu = item.NguyenLieu,
                     Gia = item.Gia,
                     GiaGiam = item.GiaGiam,
                     Soluong = item.Soluong,
@@ -788,6 +790,7 @@ namespace Admin.Components.Pages.BanHang
                 }
                 if (status == "success")
                 {
+                    await SwitchOrder(CurrentOrderIndex);
                     ConfirmOrder();
                     await LocalStorage.RemoveItemAsync("status");
                 }
@@ -871,6 +874,7 @@ namespace Admin.Components.Pages.BanHang
             }
             CurrentOrder.ThongTinHoaDon.GiamGiaId = SelectedVoucher?.Id;
             StateHasChanged();
+            await SaveOrdersToStorage();
         }
 
         private async Task CreateOrder()
@@ -885,7 +889,7 @@ namespace Admin.Components.Pages.BanHang
             {
                 ThoiGianTao = DateTime.Now
             });
-            CurrentOrderIndex = Orders.Count - 1;
+            await SwitchOrder(Orders.Count - 1);
             StateHasChanged();
             await SaveOrdersToStorage();
         }
@@ -909,6 +913,7 @@ namespace Admin.Components.Pages.BanHang
                 {
                     CurrentOrderIndex = Orders.Count - 1;
                 }
+                if (Orders.Count > 0) await SwitchOrder(CurrentOrderIndex);
                 await SaveOrdersToStorage();
             }
         }
@@ -942,6 +947,7 @@ namespace Admin.Components.Pages.BanHang
         {
             CurrentOrderIndex = index;
             CustomerPay = 0;
+            SelectedVoucher = vouchers.FirstOrDefault(v => v.Id == CurrentOrder.ThongTinHoaDon.GiamGiaId);
             Tinh = CurrentOrder.ThongTinHoaDon.TinhThanhPho;
             Huyen = CurrentOrder.ThongTinHoaDon.QuanHuyen;
             Phuong = CurrentOrder.ThongTinHoaDon.XaPhuongThiTran;
