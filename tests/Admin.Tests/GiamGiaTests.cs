@@ -57,12 +57,15 @@ public class GiamGiaTests : KiemThuTrang
     }
 
     [Fact]
-    public void TrungTenHoacKetThucTruocBatDau_BiTuChoi()
+    public void FormRong_TrungTenHoacKetThucTruocBatDau_BiTuChoi()
     {
         var cut = MoTrang();
         BamNut(cut, "Tạo voucher");
         // Form tự tải danh sách voucher để so tên: chờ lượt render sau khi tải xong
         cut.WaitForAssertion(() => Assert.True(cut.FindComponent<ThemSuaGiamGia>().RenderCount > 1));
+        Bam(cut, "button[type=submit]");
+        Assert.Contains("Vui lòng nhập tên voucher", cut.Markup);
+
         DienForm(cut, "Giảm 10%", DateTime.Today, DateTime.Today.AddDays(5));
         Bam(cut, "button[type=submit]");
         Cho(() => Assert.Contains("Tên voucher đã tồn tại", ThongBao().Last()));

@@ -28,31 +28,36 @@ public class NhanVienTests : KiemThuTrang
     }
 
     [Fact]
-    public void ThemSuaNhanVien_VaThemChucVu()
+    public void SuaNhanVien_ThemChucVu_RoiThemNhanVienMoi()
     {
         var cut = MoTrang();
-        Bam(cut, ".btn-them");
-        cut.WaitForAssertion(() => Assert.Contains("Quản lý", cut.Find(".modal-body select").TextContent));
-        Assert.DoesNotContain("Admin", cut.Find(".modal-body select").TextContent);
-        Dien(cut, "Phạm Thị", "Dung", "0933333333", "dung.pham@gmail.com", new DateTime(2000, 3, 8), QuanLy);
-
-        Cho(() => Assert.Single(Rows("NhanVien"), n => (string)n["sdt"] == "0933333333"));
-        var nv = Rows("NhanVien").Single(n => (string)n["sdt"] == "0933333333");
-        Assert.Equal("Dung", (string)nv["ten"]);
-        Assert.Equal(QuanLy, (string)nv["chucVuId"]);
-        Assert.Equal(4, Rows("NguoiDung").Count);
-        cut.WaitForAssertion(() => Assert.Contains("Phạm Thị Dung", cut.Find(".nhanvien-table").TextContent));
-
         Lam(cut, () => cut.FindAll(".nhanvien-table tbody tr").Single(r => r.TextContent.Contains("Nguyễn Văn An")).QuerySelector(".btn-sua").Click());
+        cut.WaitForAssertion(() => Assert.Contains("Quản lý", cut.Find(".modal-body select").TextContent));
         Lam(cut, () => cut.Find("input[placeholder='Nhập tên']").Change("Ân"));
         Bam(cut, ".modal-body button[type=submit]");
         Cho(() => Assert.Equal("Ân", (string)Row("NguoiDung", "d0000000-0000-0000-0000-000000000001")["ten"]));
         Assert.Equal(BanHangVien, (string)Row("NhanVien", "NV001")["chucVuId"]);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".modal-body"))); // lưu xong thì form đóng
 
         Lam(cut, () => cut.FindAll("button").First(b => b.TextContent.Contains("Thêm chức vụ")).Click());
         Lam(cut, () => cut.Find(".chucvu-ten").Change("Thu ngân"));
         Bam(cut, ".chucvu-ten + button");
         Cho(() => Assert.Single(Rows("ChucVu"), c => (string)c["ten"] == "Thu ngân"));
+        var thuNgan = (string)Rows("ChucVu").Single(c => (string)c["ten"] == "Thu ngân")["id"];
+
+        // "+ Thêm" sau khi sửa: form trống, có chức vụ vừa thêm, lưu thành nhân viên mới
+        Bam(cut, ".btn-them");
+        cut.WaitForAssertion(() => Assert.Contains("Thu ngân", cut.Find(".modal-body select").TextContent));
+        Assert.DoesNotContain("Admin", cut.Find(".modal-body select").TextContent);
+        Assert.Null(cut.Find("input[placeholder='Nhập tên']").GetAttribute("value"));
+        Dien(cut, "Phạm Thị", "Dung", "0933333333", "dung.pham@gmail.com", new DateTime(2000, 3, 8), thuNgan);
+
+        Cho(() => Assert.Equal(2, Rows("NhanVien").Count));
+        var nv = Rows("NhanVien").Single(n => (string)n["sdt"] == "0933333333");
+        Assert.Equal("Dung", (string)nv["ten"]);
+        Assert.Equal(thuNgan, (string)nv["chucVuId"]);
+        Assert.Equal(4, Rows("NguoiDung").Count);
+        cut.WaitForAssertion(() => Assert.Contains("Phạm Thị Dung", cut.Find(".nhanvien-table").TextContent));
     }
 
     [Fact]

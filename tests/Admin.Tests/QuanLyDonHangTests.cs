@@ -1,4 +1,5 @@
 using Admin.Components.Pages.DonHang;
+using System.Text.Json.Nodes;
 using AngleSharp.Dom;
 using Bunit;
 using Xunit;
@@ -25,7 +26,7 @@ public class QuanLyDonHangTests : KiemThuTrang
         cut.FindAll("tr.border-b").Select(r => r.Children[1].TextContent.Trim()).ToList();
 
     [Fact]
-    public void XacNhanDonOnline_ChoGiao_TruTonKho_GhiLichSu_XemChiTiet()
+    public void XacNhanDonOnline_ChoGiao_TruTonKho_GhiLichSu_XemChiTiet_GiaoChuaThanhToanThiChuaHoanThanh()
     {
         TraLoiConfirm(true);
         var cut = MoTrang();
@@ -40,6 +41,16 @@ public class QuanLyDonHangTests : KiemThuTrang
         cut.WaitForAssertion(() => Assert.Contains("Bánh mì thịt", cut.Find(".items-list").TextContent));
         var lichSu = cut.FindAll(".history-status").Select(e => e.TextContent).ToList();
         Assert.Equal(new[] { "Chờ giao", "Chờ xác nhận" }, lichSu);
+
+        // Đơn mở "Xem" sau cùng (HD002) đã thanh toán; HD001 chưa: giao xong vẫn là "Đã giao"
+        Kho.Them("LichSuTrangThai", new JsonObject { ["hoaDonChiTietId"] = "80000000-0000-0000-0000-000000000002", ["trangThai"] = "Đã thanh toán", ["thoiGian"] = DateTime.Now });
+        BamTrongDong(cut, "HD002", "Xem");
+        cut.WaitForAssertion(() => Assert.Contains("Đã thanh toán", cut.Find(".history-status").TextContent));
+        foreach (var (nut, trangThai) in new[] { ("Giao hàng", "Vận chuyển"), ("Đã giao", "Đã giao"), ("Thanh toán", "Đã thanh toán"), ("Hoàn thành", "Hoàn thành") })
+        {
+            Cho(() => BamTrongDong(cut, "HD001", nut));
+            Cho(() => Assert.Equal(trangThai, (string)Row("HoaDon", "HD001")["trangThai"]));
+        }
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using Admin.Components.Pages.QuanLySanPham;
+using System.Text.Json.Nodes;
 using API.Models.DTO;
 using Bunit;
 using Microsoft.AspNetCore.Components.Forms;
@@ -11,6 +12,7 @@ public class QuanLySanPhamTests : KiemThuTrang
     private const string TheLoaiBanhMi = "e0000000-0000-0000-0000-000000000001";
     private const string KichCoNho = "b2000000-0000-0000-0000-000000000001";
     private const string BanhMiNho = "90000000-0000-0000-0000-000000000001";
+    private const string BanhMiLon = "90000000-0000-0000-0000-000000000002";
 
     private static List<string> TenThe(IRenderedComponent<QuanLySanPham> cut) =>
         cut.FindAll(".product-card .product-title").Select(e => e.TextContent).ToList();
@@ -60,6 +62,9 @@ public class QuanLySanPhamTests : KiemThuTrang
         Assert.Equal(10, (int)chiTiet["soluong"]);
         Assert.Equal(25000m, (decimal)chiTiet["gia"]);
         Assert.Equal("Nhỏ", (string)chiTiet["kichCo"]);
+        Assert.True((bool)chiTiet["trangThai"]);
+        var chonSanPham = Render<Admin.Components.Pages.BanHang.ProductSelect>(p => p.Add(c => c.Visible, true));
+        chonSanPham.WaitForAssertion(() => Assert.Contains(chonSanPham.FindAll(".product-select-item"), e => e.Closest(".product-group").QuerySelector(".product-title").TextContent.Trim() == "Bánh bao"));
         Cho(() => Assert.Single(Rows("Anh"), a => (string)a["chiTietMonAnId"] == (string)chiTiet["id"]));
         var anh = Rows("Anh").Single();
         Assert.StartsWith("/uploads/", (string)anh["duongDan"]);
@@ -67,15 +72,26 @@ public class QuanLySanPhamTests : KiemThuTrang
     }
 
     [Fact]
-    public void SuaMonAn_VaDoiTrangThaiChiTiet()
+    public void SuaMonAn_SuaChiTietXoaAnh_VaDoiTrangThaiChiTiet()
     {
         TraLoiConfirm(true);
+        Kho.Them("Anh", new JsonObject { ["chiTietMonAnId"] = BanhMiLon, ["ten"] = "lon.jpg", ["duongDan"] = "/uploads/lon.jpg" });
         var cut = Render<DanhSachChiTietMonAn>(p => p.Add(c => c.MonAnId, "MA001"));
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".detail-card").Count));
         Bam(cut, ".action-btn.btn-edit");
         Lam(cut, () => cut.Find(".product-title-input").Change("Bánh mì đặc biệt"));
         Bam(cut, ".action-btn.btn-save");
         Cho(() => Assert.Equal("Bánh mì đặc biệt", (string)Row("MonAn", "MA001")["ten"]));
+
+        // Cập nhật chi tiết: đổi số lượng và xoá ảnh trong cùng một lần (sau khi thông báo lưu món đã tắt)
+        cut.WaitForAssertion(() => { cut.Find(".edit-actions .btn-edit"); Assert.Empty(cut.FindAll(".message-overlay")); });
+        Lam(cut, () => cut.FindAll(".detail-card").First(c => c.TextContent.Contains("30000")).QuerySelector(".btn-edit").Click());
+        cut.WaitForAssertion(() => cut.Find(".modal-body .btn-delete-image")); // form điền xong dữ liệu của chi tiết
+        Lam(cut, () => cut.Find(".modal-body input[placeholder='Số lượng']").Change("11"));
+        Bam(cut, ".modal-body .btn-delete-image");
+        Lam(cut, () => cut.FindAll(".modal-body button").First(b => b.TextContent == "Cập nhật").Click());
+        Cho(() => Assert.Empty(Rows("Anh")));
+        Cho(() => Assert.Equal(11, (int)Row("ChiTietMonAn", BanhMiLon)["soluong"]));
 
         Lam(cut, () => cut.FindAll(".detail-card").First(c => c.TextContent.Contains("20")).QuerySelector(".btn-delete").Click());
         Cho(() => Assert.False((bool)Row("ChiTietMonAn", BanhMiNho)["trangThai"]));

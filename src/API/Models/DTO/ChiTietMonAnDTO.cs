@@ -13,7 +13,7 @@ public class ChiTietMonAnDTO
     public decimal Gia { get; set; }
     public decimal? GiaGiam { get; set; }
     public string Mota { get; set; }
-    public bool TrangThai { get; set; }
+    public bool TrangThai { get; set; } = true;
     public string Ten { get; set; }
     public string LoaiVi { get; set; }
     public string KichCo { get; set; }

@@ -592,7 +592,7 @@ namespace Admin.Components.Pages.DonHang
             // Đã giao → Hoàn thành nếu đã thanh toán
             if (trangThaiMoi == "Đã giao")
             {
-                var daThanhToan = selectedLichSu.Where(x => x.TrangThai == "Đã thanh toán");
+                var daThanhToan = (await HoaDonService.GetLichSu(hoaDonId)).Where(x => x.TrangThai == "Đã thanh toán");
                 if (daThanhToan.Any())
                 {
                     hoaDon.TrangThai = "Hoàn thành";

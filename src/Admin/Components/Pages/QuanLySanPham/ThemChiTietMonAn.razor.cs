@@ -186,9 +186,10 @@ namespace Admin.Components.Pages.QuanLySanPham
             }
             else
             {             
+                var chiTietSua = chiTietMoi;
                 await AnhXoa.InvokeAsync(listAnh);
-                chiTietMoi.DanhSachAnh = listAnhThem;
-                await OnSuaChiTiet.InvokeAsync(chiTietMoi);
+                chiTietSua.DanhSachAnh = listAnhThem;
+                await OnSuaChiTiet.InvokeAsync(chiTietSua);
             }
 
 
