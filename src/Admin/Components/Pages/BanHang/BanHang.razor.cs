@@ -891,7 +891,6 @@ namespace Admin.Components.Pages.BanHang
             });
             await SwitchOrder(Orders.Count - 1);
             StateHasChanged();
-            await SaveOrdersToStorage();
         }
         private async Task RemoveOrder(int index)
         {
@@ -914,7 +913,7 @@ namespace Admin.Components.Pages.BanHang
                     CurrentOrderIndex = Orders.Count - 1;
                 }
                 if (Orders.Count > 0) await SwitchOrder(CurrentOrderIndex);
-                await SaveOrdersToStorage();
+                else await SaveOrdersToStorage();
             }
         }
         private async Task RemoveOrderSafe(int index)
