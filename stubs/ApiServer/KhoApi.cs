@@ -1,7 +1,11 @@
 // STAND-IN for the back-end API server and the VNPay gateway (not the real ones).
 // One in-memory list of JSON rows per resource, filled from seed.json at start, served under /api/{res}
 // with the read-backs that the Admin's pages rely on. The VNPay stand-in always answers "unpaid"
-// unless a test itself sets VnPayDaThanhToan; no setting or start of the program does.
+// unless a test itself sets VnPayDaThanhToan; no setting or start of the program does. Like the real
+// gateway, it signs what it sends back with the shop's VnPay:HashSecret.
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -36,7 +40,7 @@ public class KhoApi
         app.MapPost("/api/{res}", (string res, JsonObject body) => kho.Them(res, body) is { } row ? Results.Json(row) : Results.Conflict());
         app.MapPut("/api/{res}", (string res, JsonObject body) => kho.Sua(res, body) ? Results.Ok() : Results.NotFound());
         app.MapDelete("/api/{res}/{id}", (string res, string id) => kho.Xoa(res, id) ? Results.Ok() : Results.NotFound());
-        app.MapGet(DuongDanVnPay, (HttpRequest request) => Results.Redirect(kho.TraVeVnPay(request.Query)));
+        app.MapGet(DuongDanVnPay, (HttpRequest request) => Results.Redirect(kho.TraVeVnPay(request.Query, app.Configuration["VnPay:HashSecret"])));
         return app;
     }
 
@@ -93,12 +97,19 @@ public class KhoApi
         }
     }
 
-    // Cổng VNPay giả: quay về vnp_ReturnUrl, chưa thanh toán (24/02) trừ khi test đã bật VnPayDaThanhToan.
-    public string TraVeVnPay(IQueryCollection query)
+    // Cổng VNPay giả: quay về vnp_ReturnUrl, chưa thanh toán (24/02) trừ khi test đã bật VnPayDaThanhToan;
+    // tham số xếp theo tên, ký HMAC-SHA512 vào vnp_SecureHash.
+    public string TraVeVnPay(IQueryCollection query, string hashSecret)
     {
         var (maPhanHoi, trangThai) = VnPayDaThanhToan ? ("00", "00") : ("24", "02");
-        return $"{query["vnp_ReturnUrl"]}?vnp_TxnRef={Uri.EscapeDataString(query["vnp_TxnRef"].ToString())}" +
-               $"&vnp_Amount={query["vnp_Amount"]}&vnp_ResponseCode={maPhanHoi}&vnp_TransactionStatus={trangThai}";
+        var thamSo = new SortedDictionary<string, string>(StringComparer.Ordinal)
+        {
+            ["vnp_Amount"] = query["vnp_Amount"], ["vnp_ResponseCode"] = maPhanHoi,
+            ["vnp_TransactionStatus"] = trangThai, ["vnp_TxnRef"] = query["vnp_TxnRef"]
+        };
+        var chuoi = string.Join("&", thamSo.Select(p => WebUtility.UrlEncode(p.Key) + "=" + WebUtility.UrlEncode(p.Value)));
+        using var hmac = new HMACSHA512(Encoding.UTF8.GetBytes(hashSecret));
+        return $"{query["vnp_ReturnUrl"]}?{chuoi}&vnp_SecureHash={Convert.ToHexStringLower(hmac.ComputeHash(Encoding.UTF8.GetBytes(chuoi)))}";
     }
 
     private JsonObject Tim(string res, string id)

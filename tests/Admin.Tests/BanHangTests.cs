@@ -45,6 +45,7 @@ public class BanHangTests : KiemThuTrang
         ThemSanPham(cut, "Trà sữa trân châu");
         Lam(cut, () => cut.Find(".cash-payment input").Input("75000"));
         Bam(cut, ".confirm-btn");
+        Bam(cut, ".confirm-btn"); // bấm lần hai khi đơn đang ghi: không thêm hoá đơn nào
 
         Cho(() => Assert.Equal(3, Rows("HoaDon").Count));
         var hoaDon = Rows("HoaDon").Last();
@@ -59,6 +60,7 @@ public class BanHangTests : KiemThuTrang
         Assert.Equal(18, (int)Row("ChiTietMonAn", BanhMiNho)["soluong"]);
         Assert.Equal(14, (int)Row("ChiTietMonAn", TraSua)["soluong"]);
         Cho(() => Assert.All(chiTiet, c => Assert.Single(Rows("LichSuTrangThai"), l => (string)l["hoaDonChiTietId"] == (string)c["id"])));
+        Assert.Equal(3, Rows("HoaDon").Count);
     }
 
     [Fact]
@@ -92,6 +94,8 @@ public class BanHangTests : KiemThuTrang
         var thatBai = await QuaCong();
         Assert.Contains("Thanh toán thất bại!", thatBai.Markup);
         Assert.Contains(query["vnp_TxnRef"], thatBai.Markup);
+        nav.NavigateTo($"payment-result?vnp_TxnRef={query["vnp_TxnRef"]}&vnp_ResponseCode=00&vnp_TransactionStatus=00"); // không có chữ ký của cổng
+        Assert.Contains("Thanh toán thất bại!", Render<Payment>().Markup);
 
         Kho.VnPayDaThanhToan = true;
         var thanhCong = await QuaCong();
@@ -209,6 +213,11 @@ public class BanHangTests : KiemThuTrang
         Bam(cut, ".confirm-btn");
         Cho(() => Assert.Equal(3, Rows("HoaDon").Count));
         Assert.Equal(40000m, (decimal)Rows("HoaDon").Last()["tongTienSauKhiGiam"]);
+
+        // Khách lẻ giao hàng được ghi thành khách hàng mới, đang hoạt động, có địa chỉ giao
+        var khachHang = Row("KhachHang", (string)Rows("HoaDon").Last()["khachHangId"]);
+        Assert.Equal(("Chị Hoa", "0988777666", true), ((string)khachHang["ten"], (string)khachHang["sdt"], (bool)khachHang["trangThai"]));
+        Assert.Equal("144 Xuân Thủy", (string)Assert.Single(khachHang["diaChis"].AsArray())["diaChiCuThe"]);
     }
 
     [Fact]
@@ -278,11 +287,12 @@ public class BanHangTests : KiemThuTrang
         Assert.Equal("5 Bạch Đằng", cut.Find(".address-detail-input").GetAttribute("value"));
         Assert.Empty(cut.FindAll(".address-select-item"));
 
-        // Bán giao hàng cho khách đã chọn tạo một khách hàng mới, đang hoạt động
+        // Bán giao hàng cho khách đã chọn: hoá đơn của khách đó, không tạo khách trùng
         Lam(cut, () => cut.Find(".cash-payment input").Input("40000"));
         Bam(cut, ".confirm-btn");
-        Cho(() => Assert.Equal(3, Rows("KhachHang").Count));
-        Assert.True((bool)Rows("KhachHang").Last()["trangThai"]);
+        Cho(() => Assert.Equal(3, Rows("HoaDon").Count));
+        Assert.Equal("KH001", (string)Rows("HoaDon").Last()["khachHangId"]);
+        Assert.Equal(2, Rows("KhachHang").Count);
     }
 
     [Fact]

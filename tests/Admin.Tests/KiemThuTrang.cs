@@ -24,14 +24,15 @@ public abstract class KiemThuTrang : BunitContext
 
     protected KiemThuTrang()
     {
+        Config = new ConfigurationBuilder().AddJsonFile(Path.Combine(ThuMucAdmin, "appsettings.json")).Build();
         var builder = WebApplication.CreateBuilder();
         builder.WebHost.UseTestServer();
+        builder.Configuration["VnPay:HashSecret"] = Config["VnPay:HashSecret"]; // cổng giả ký bằng khoá của cửa hàng
         ApiApp = KhoApi.TaoUngDung(builder);
         ApiApp.StartAsync().GetAwaiter().GetResult();
         ApiServer = ApiApp.GetTestServer();
         Kho = ApiApp.Services.GetRequiredService<KhoApi>();
 
-        Config = new ConfigurationBuilder().AddJsonFile(Path.Combine(ThuMucAdmin, "appsettings.json")).Build();
         Services.AddSingleton(Config);
         Program.DangKyDichVu(Services, Config, ThuMucAdmin);
         Services.ConfigureAll<HttpClientFactoryOptions>(o =>

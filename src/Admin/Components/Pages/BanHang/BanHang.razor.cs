@@ -60,6 +60,7 @@ namespace Admin.Components.Pages.BanHang
         private decimal _CustomerPay = 0;
         private Voucher SelectedVoucher;
         private bool IsRemovingOrder;
+        private bool IsConfirmingOrder;
         private Timer OrderCleanupTimer;
         private bool IsProductModalVisible;
         private bool IsCustomerModalVisible;
@@ -591,10 +592,10 @@ namespace Admin.Components.Pages.BanHang
             CurrentOrder.ThongTinHoaDon.TenNguoiNhan = "";
             CurrentOrder.ThongTinHoaDon.Sdt = "";
         }
-        private async void ConfirmOrder()
+        private async Task ConfirmOrder()
         {
             NguoiDungDTO nguoiDung;
-            if (CurrentOrder.Customer != null && CurrentOrder.ThongTinHoaDon.IsDelivery)
+            if (CurrentOrder.Customer == null && CurrentOrder.ThongTinHoaDon.IsDelivery)
             {
                 nguoiDung = new()
                 {
@@ -667,6 +668,18 @@ namespace Admin.Components.Pages.BanHang
                         var results = await apiService.PutAsync<ChiTietMonAn>("ChiTietMonAn", _mapper.Map<ChiTietMonAn>(product));
                         if (!results)
                         {
+                            // Trả lại tồn kho đã trừ của các món trước, huỷ hoá đơn dở dang
+                            foreach (var daTru in CurrentOrder.Products.TakeWhile(p => p != item))
+                            {
+                                var tonKho = await apiService.GetbyId<ChiTietMonAn, Guid>(daTru.Id, "ChiTietMonAn");
+                                if (tonKho == null) continue;
+                                tonKho.Soluong += daTru.SoLuongDat;
+                                await apiService.PutAsync("ChiTietMonAn", tonKho);
+                            }
+                            hoaDon.TrangThai = "Đã huỷ";
+                            await apiService.PutAsync("HoaDon", hoaDon);
+                            await JS.InvokeVoidAsync("Swal.fire",
+                                new { icon = "warning", title = $"Lỗi!", text = $"Cập nhật tồn kho {item.Ten} thất bại, hoá đơn đã huỷ." });
                             return;
                         }
                     }
@@ -791,7 +804,7 @@ namespace Admin.Components.Pages.BanHang
                 if (status == "success")
                 {
                     await SwitchOrder(CurrentOrderIndex);
-                    ConfirmOrder();
+                    await ConfirmOrder();
                     await LocalStorage.RemoveItemAsync("status");
                 }
             }
@@ -1014,6 +1027,7 @@ namespace Admin.Components.Pages.BanHang
 
         private async Task ThanhToan()
         {
+            if (IsConfirmingOrder) return; // tránh ghi hoá đơn hai lần
             foreach (var product in CurrentOrder.Products)
             {
                 var tonKho = Products.FirstOrDefault(p => p.Id == product.Id);
@@ -1065,7 +1079,9 @@ namespace Admin.Components.Pages.BanHang
             }
             if (PaymentMethod == "Cash")
             {
-                ConfirmOrder();
+                IsConfirmingOrder = true;
+                await ConfirmOrder();
+                IsConfirmingOrder = false;
             }
             else if (PaymentMethod == "QR")
             {

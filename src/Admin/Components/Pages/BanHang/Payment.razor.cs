@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using System.Threading.Tasks;
 using System.Web;
 using Admin.Components.Layout;
+using Admin.Service.IService;
 
 namespace Admin.Components.Pages.BanHang
 {
@@ -20,6 +21,8 @@ namespace Admin.Components.Pages.BanHang
         private NavigationManager Nav { get; set; }
         [Inject]
         private ILocalStorageService LocalStorage { get; set; }
+        [Inject]
+        private IVnPayService vnPayService { get; set; }
         protected override void OnInitialized()
         {
             var uri = Nav.ToAbsoluteUri(Nav.Uri);
@@ -29,7 +32,7 @@ namespace Admin.Components.Pages.BanHang
             string responseCode = query["vnp_ResponseCode"];
             orderId = query["vnp_TxnRef"];
 
-            if (transactionStatus == "00" && responseCode == "00")
+            if (transactionStatus == "00" && responseCode == "00" && vnPayService.ValidateSignature(query))
             {
                 status = "success";
                 _ = Task.Run(async () =>
