@@ -9,6 +9,7 @@ namespace Admin.Tests;
 public class QuanLyDonHangTests : KiemThuTrang
 {
     private const string BanhMiNho = "90000000-0000-0000-0000-000000000001";
+    private const string TraSua = "90000000-0000-0000-0000-000000000003";
     private const string ChiTietHD001 = "80000000-0000-0000-0000-000000000001";
 
     private IRenderedComponent<QuanLyDonHang> MoTrang()
@@ -57,14 +58,14 @@ public class QuanLyDonHangTests : KiemThuTrang
     public void ThieuTonKho_BaoLoiKhongDoiGi()
     {
         TraLoiConfirm(true);
-        var banhMi = Row("ChiTietMonAn", BanhMiNho);
-        banhMi["soluong"] = 1;
-        Kho.Sua("ChiTietMonAn", banhMi);
+        // Món sau thiếu hàng: món trước (bánh mì) đã trừ kho phải được trả lại
+        Kho.Them("HoaDonChiTiet", new JsonObject { ["hoaDonId"] = "HD001", ["chiTietMonAnId"] = TraSua, ["soluong"] = 16, ["thanhTien"] = 560000, ["trangThai"] = true });
         var cut = MoTrang();
         BamTrongDong(cut, "HD001", "Xác nhận");
         Cho(() => Assert.Contains("không đủ số lượng", ThongBao("alert").Single()));
         Assert.Equal("Chờ xác nhận", (string)Row("HoaDon", "HD001")["trangThai"]);
-        Assert.Equal(1, (int)Row("ChiTietMonAn", BanhMiNho)["soluong"]);
+        Assert.Equal(20, (int)Row("ChiTietMonAn", BanhMiNho)["soluong"]);
+        Assert.Equal(15, (int)Row("ChiTietMonAn", TraSua)["soluong"]);
         Assert.Equal(2, Rows("LichSuTrangThai").Count);
     }
 
@@ -73,10 +74,17 @@ public class QuanLyDonHangTests : KiemThuTrang
     {
         TraLoiConfirm(true);
         var cut = MoTrang();
+        Kho.Them("HoaDon", new JsonObject { ["id"] = "HD003", ["loaiHoaDon"] = "Online", ["trangThai"] = "Chờ giao" });
+        Kho.Them("HoaDonChiTiet", new JsonObject { ["hoaDonId"] = "HD003", ["chiTietMonAnId"] = TraSua, ["soluong"] = 3, ["thanhTien"] = 105000, ["trangThai"] = true });
         BamTrongDong(cut, "HD001", "Huỷ");
         Cho(() => Assert.Equal("Đã huỷ", (string)Row("HoaDon", "HD001")["trangThai"]));
         Cho(() => Assert.Contains(Rows("LichSuTrangThai"), l => (string)l["hoaDonChiTietId"] == ChiTietHD001 && (string)l["trangThai"] == "Đã huỷ"));
         Assert.Equal(20, (int)Row("ChiTietMonAn", BanhMiNho)["soluong"]);
+
+        // Huỷ đơn đã xác nhận (chờ giao): trả lại tồn kho đã trừ
+        Cho(() => BamTrongDong(cut, "HD003", "Huỷ"));
+        Cho(() => Assert.Equal("Đã huỷ", (string)Row("HoaDon", "HD003")["trangThai"]));
+        Cho(() => Assert.Equal(18, (int)Row("ChiTietMonAn", TraSua)["soluong"]));
     }
 
     [Fact]

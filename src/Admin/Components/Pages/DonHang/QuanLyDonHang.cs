@@ -542,9 +542,11 @@ namespace Admin.Components.Pages.DonHang
                 var hoaDon = await ApiService.GetbyId<HoaDon, string>(hoaDonId, "HoaDon");
                 if (hoaDon != null)
                 {
+                    var daTruKho = hoaDon.TrangThai == "Chờ giao"; // tồn kho đã trừ khi xác nhận
                     hoaDon.TrangThai = "Đã huỷ";
                     await ApiService.PutAsync("HoaDon", hoaDon);
                     selectedChiTiet = await ChiTietHoaDonService.GetChiTiet(hoaDonId);
+                    if (daTruKho) await HoanKho(selectedChiTiet);
                     foreach (var item in selectedChiTiet)
                     {
                         await HoaDonService.LichSuTrangThai(item.Id, "Đã huỷ", "Bán Hàng Online");
@@ -565,6 +567,7 @@ namespace Admin.Components.Pages.DonHang
             // Xử lý tồn kho khi xác nhận đơn
             if (hoaDon.TrangThai == "Chờ xác nhận")
             {
+                var daTru = new List<HoaDonChiTietDTO>();
                 foreach (var item in selectedChiTiet)
                 {
                     var monAn = await GetChiTietMonAnService.GetAll();
@@ -573,6 +576,7 @@ namespace Admin.Components.Pages.DonHang
                     {
                         if (monAnChiTiet.Soluong < item.Soluong)
                         {
+                            await HoanKho(daTru);
                             await JS.InvokeVoidAsync("alert",
                                 $"Sản phẩm {monAnChiTiet.Ten} không đủ số lượng. Còn {monAnChiTiet.Soluong}, cần {item.Soluong}");
                             return;
@@ -581,10 +585,12 @@ namespace Admin.Components.Pages.DonHang
                         var res = await ApiService.PutAsync("ChiTietMonAn", _mapper.Map<ChiTietMonAn>(monAnChiTiet));
                         if (!res)
                         {
+                            await HoanKho(daTru);
                             await JS.InvokeVoidAsync("alert",
                                 $"Cập nhật tồn kho cho {monAnChiTiet.Ten} thất bại!");
                             return;
                         }
+                        daTru.Add(item);
                     }
                 }
             }
@@ -618,6 +624,18 @@ namespace Admin.Components.Pages.DonHang
 
 
 
+        }
+        // Trả lại tồn kho đã trừ cho các món của đơn
+        private async Task HoanKho(List<HoaDonChiTietDTO> chiTiets)
+        {
+            var monAn = await GetChiTietMonAnService.GetAll();
+            foreach (var item in chiTiets)
+            {
+                var monAnChiTiet = monAn.FirstOrDefault(x => x.Id == item.ChiTietMonAnId);
+                if (monAnChiTiet == null) continue;
+                monAnChiTiet.Soluong += item.Soluong;
+                await ApiService.PutAsync("ChiTietMonAn", _mapper.Map<ChiTietMonAn>(monAnChiTiet));
+            }
         }
         private async Task XemChiTiet(string hoaDonId)
         {
