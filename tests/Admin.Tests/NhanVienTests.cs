@@ -58,6 +58,16 @@ public class NhanVienTests : KiemThuTrang
         Assert.Equal(thuNgan, (string)nv["chucVuId"]);
         Assert.Equal(4, Rows("NguoiDung").Count);
         cut.WaitForAssertion(() => Assert.Contains("Phạm Thị Dung", cut.Find(".nhanvien-table").TextContent));
+
+        // Số điện thoại không bắt buộc: hai nhân viên cùng để trống vẫn thêm được
+        foreach (var ten in new[] { "Em", "Giang" })
+        {
+            cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".modal-body")));
+            Bam(cut, ".btn-them");
+            cut.WaitForAssertion(() => Assert.Contains("Thu ngân", cut.Find(".modal-body select").TextContent));
+            Dien(cut, "Võ Thị", ten, "", "", new DateTime(1999, 5, 5), thuNgan);
+            Cho(() => Assert.Single(Rows("NhanVien"), n => (string)n["ten"] == ten));
+        }
     }
 
     [Fact]

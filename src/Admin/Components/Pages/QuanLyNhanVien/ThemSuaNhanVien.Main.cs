@@ -120,7 +120,7 @@ namespace Admin.Components.Pages.QuanLyNhanVien
             {
                 if (nv != null)
                 {
-                    if (listNV.Any(x => x.Sdt == currentnhanvien.Sdt && x.Id != currentnhanvien.Id))
+                    if (!string.IsNullOrWhiteSpace(currentnhanvien.Sdt) && listNV.Any(x => x.Sdt == currentnhanvien.Sdt && x.Id != currentnhanvien.Id))
                     {
                         await JS.InvokeVoidAsync("Swal.fire", new
                         {
@@ -162,7 +162,7 @@ namespace Admin.Components.Pages.QuanLyNhanVien
             }
             else
             {
-                if (listNV.Any(x => x.Sdt == currentnhanvien.Sdt))
+                if (!string.IsNullOrWhiteSpace(currentnhanvien.Sdt) && listNV.Any(x => x.Sdt == currentnhanvien.Sdt))
                 {
                     await JS.InvokeVoidAsync("Swal.fire", new
                     {
