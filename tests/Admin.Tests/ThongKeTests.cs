@@ -34,4 +34,15 @@ public class ThongKeTests : KiemThuTrang
         Lam(cut, () => cut.FindAll(".filter-btn").Single(b => b.TextContent == "NĂM").Click());
         cut.WaitForAssertion(() => Assert.Equal(new[] { "Bánh mì thịt x3", "Trà sữa trân châu x1" }, BanChay(cut)));
     }
+
+    [Fact]
+    public void DonTra_DemMotLanMoiHoaDon()
+    {
+        ThemDon("HD100", "Hoàn thành", 75000, "90000000-0000-0000-0000-000000000001", 1);
+        foreach (var chiTiet in new[] { "90000000-0000-0000-0000-000000000002", "90000000-0000-0000-0000-000000000003" })
+            Kho.Them("HoaDonChiTiet", new JsonObject { ["hoaDonId"] = "HD100", ["chiTietMonAnId"] = chiTiet, ["soluong"] = 1, ["thanhTien"] = 30000, ["trangThai"] = false });
+        var cut = Render<ThongKe>();
+        cut.WaitForAssertion(() => Assert.Contains("Đơn trả 1", cut.Find(".stat-card.today .stat-detail").TextContent));
+        Assert.Contains("Sản phẩm 1", cut.Find(".stat-card.today .stat-detail").TextContent);
+    }
 }

@@ -394,14 +394,14 @@ namespace Admin.Components.Pages.ThongKe
 				?.Join(hoaDonChiTiets,
 					hoaDon => hoaDon.Id,
 					hoaDonChiTiet => hoaDonChiTiet.HoaDonId,
-					(hoaDon, hoaDonChiTiet) => new { hoaDon.NgayTao, hoaDon.TrangThai, TTHoaDonct = hoaDonChiTiet.TrangThai })
+					(hoaDon, hoaDonChiTiet) => new { hoaDon.Id, hoaDon.NgayTao, hoaDon.TrangThai, TTHoaDonct = hoaDonChiTiet.TrangThai })
 				.Where(x =>
 					x.NgayTao.Date >= startDate &&
 					x.NgayTao.Date <= endDate &&
 					x.TrangThai.Equals("hoàn thành", StringComparison.OrdinalIgnoreCase) &&
 					!x.TTHoaDonct
 				)
-
+				.DistinctBy(x => x.Id)
 				.Count() ?? 0;
 		}
 
@@ -577,7 +577,7 @@ namespace Admin.Components.Pages.ThongKe
 			// Calculate "Returned" based on HoaDon.TrangThai AND the presence of returned items in relevantOrders
 			// This ensures TraHang is calculated only from orders within the filtered period.
 			int returned = relevantOrders.Count(hd =>
-				hd.TrangThai.Equals("đã thanh toán", StringComparison.OrdinalIgnoreCase) // Check for the main status
+				hd.TrangThai.Equals("hoàn thành", StringComparison.OrdinalIgnoreCase) // Check for the main status
 				 && hoaDonChiTiets.Any(hdct => hdct.HoaDonId == hd.Id && hdct.TrangThai == false) // Check for at least one item marked as returned (false)
 			);
 
