@@ -351,7 +351,7 @@ namespace Admin.Components.Pages.GiamGia
             builder.AddContent(6, "Hiển thị ");
             builder.OpenElement(7, "span");
             builder.AddAttribute(8, "class", "font-medium");
-            builder.AddContent(9, (currentPage - 1) * pageSize + 1);
+            builder.AddContent(9, filteredCount == 0 ? 0 : (currentPage - 1) * pageSize + 1);
             builder.CloseElement();
             builder.AddContent(10, " đến ");
             builder.OpenElement(11, "span");
