@@ -3,6 +3,7 @@ using System.Text.Json.Nodes;
 using API.Models.DTO;
 using Bunit;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Admin.Tests;
@@ -36,26 +37,32 @@ public class QuanLySanPhamTests : KiemThuTrang
         Assert.Contains("1", cut.Find(".stat-card.inactive h3").TextContent);
     }
 
-    [Fact]
-    public void ThemMonAn_LuuMonChiTietVaAnh()
+    // Form chi tiết điền trước, rồi mới nhập tên và thể loại món (trang render lại không xoá form chi tiết)
+    private static IRenderedComponent<ThemMonAn> DienMonBanhBao(IRenderedComponent<ThemMonAn> cut)
     {
-        var cut = Render<ThemMonAn>();
-        // Chờ danh sách tải sau cùng của trang và của form chi tiết (lượt render sau đó sẽ đặt lại form chi tiết)
         cut.WaitForAssertion(() => Assert.Contains("Sunbeam", cut.Find("select#thuonghieu").TextContent));
         cut.WaitForAssertion(() => Assert.Contains("Thịt heo", cut.Find("select#donggoi").TextContent));
-        Lam(cut, () => cut.Find(".form-section input").Input("Bánh bao"));
-        Lam(cut, () => cut.Find(".form-section input").Change("Bánh bao"));
-        Lam(cut, () => cut.FindAll("select#loaivi")[0].Change(TheLoaiBanhMi));
         Lam(cut, () => cut.Find("select#kichco").Change(KichCoNho));
         Lam(cut, () => cut.Find("input[placeholder='Số lượng']").Change("10"));
         Lam(cut, () => cut.Find("input[placeholder='Giá']").Change("25000"));
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 1, 2, 3 }, "banhbao.png"));
         cut.WaitForAssertion(() => Assert.Contains("1 ảnh", cut.Markup));
+        Lam(cut, () => cut.Find(".form-section input").Input("Bánh bao"));
+        Lam(cut, () => cut.Find(".form-section input").Change("Bánh bao"));
+        Lam(cut, () => cut.FindAll("select#loaivi")[0].Change(TheLoaiBanhMi));
         Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
+        return cut;
+    }
+
+    [Fact]
+    public void ThemMonAn_LuuMonChiTietVaAnh()
+    {
+        var cut = DienMonBanhBao(Render<ThemMonAn>());
         Bam(cut, "button[type=submit]");
 
         Cho(() => Assert.Single(Rows("MonAn"), m => (string)m["ten"] == "Bánh bao"));
         var monAn = Rows("MonAn").Single(m => (string)m["ten"] == "Bánh bao");
+        Assert.Equal("banhbao", (string)monAn["id"]);
         Assert.Equal("Bánh mì", (string)monAn["theLoai"]);
         Cho(() => Assert.Single(Rows("ChiTietMonAn"), c => (string)c["monAnId"] == (string)monAn["id"]));
         var chiTiet = Rows("ChiTietMonAn").Single(c => (string)c["monAnId"] == (string)monAn["id"]);
@@ -72,6 +79,18 @@ public class QuanLySanPhamTests : KiemThuTrang
     }
 
     [Fact]
+    public void ThemMonAn_AnhKhongLuuDuoc_BaoLoiKhongRoiTrang()
+    {
+        var cut = DienMonBanhBao(Render<ThemMonAn>());
+        var anh = cut.FindComponent<ThemChiTietMonAn>().Instance.DanhSachChiTiet.Single().DanhSachAnh.Single();
+        Kho.Them("Anh", new JsonObject { ["id"] = anh.Id.ToString(), ["ten"] = "khac.png" }); // API từ chối ảnh trùng mã
+        Bam(cut, "button[type=submit]");
+        cut.WaitForAssertion(() => Assert.Contains("lỗi khi thêm chi tiết hoặc ảnh", cut.Find(".success-message").TextContent));
+        Assert.DoesNotContain("quanlysanpham", Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+        File.Delete(Path.Combine(ThuMucAdmin, "wwwroot", anh.DuongDan.TrimStart('/')));
+    }
+
+    [Fact]
     public void SuaMonAn_SuaChiTietXoaAnh_VaDoiTrangThaiChiTiet()
     {
         TraLoiConfirm(true);
@@ -82,6 +101,8 @@ public class QuanLySanPhamTests : KiemThuTrang
         Lam(cut, () => cut.Find(".product-title-input").Change("Bánh mì đặc biệt"));
         Bam(cut, ".action-btn.btn-save");
         Cho(() => Assert.Equal("Bánh mì đặc biệt", (string)Row("MonAn", "MA001")["ten"]));
+        Thread.Sleep(1000);
+        Assert.Contains("Cập nhật món ăn thành công!", cut.Find(".message-box").TextContent); // thông báo còn đủ lâu để đọc
 
         // Cập nhật chi tiết: đổi số lượng và xoá ảnh trong cùng một lần (sau khi thông báo lưu món đã tắt)
         cut.WaitForAssertion(() => { cut.Find(".edit-actions .btn-edit"); Assert.Empty(cut.FindAll(".message-overlay")); });
@@ -95,6 +116,15 @@ public class QuanLySanPhamTests : KiemThuTrang
 
         Lam(cut, () => cut.FindAll(".detail-card").First(c => c.TextContent.Contains("20")).QuerySelector(".btn-delete").Click());
         Cho(() => Assert.False((bool)Row("ChiTietMonAn", BanhMiNho)["trangThai"]));
+
+        // API từ chối cập nhật (chi tiết đã bị xoá): báo lỗi, form còn mở
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".message-overlay")));
+        Lam(cut, () => cut.FindAll(".detail-card").First(c => c.TextContent.Contains("30000")).QuerySelector(".btn-edit").Click());
+        cut.WaitForAssertion(() => Assert.Equal("11", cut.Find(".modal-body input[placeholder='Số lượng']").GetAttribute("value"))); // form điền xong
+        Kho.Xoa("ChiTietMonAn", BanhMiLon);
+        Lam(cut, () => cut.FindAll(".modal-body button").First(b => b.TextContent == "Cập nhật").Click());
+        cut.WaitForAssertion(() => Assert.Contains("Lỗi khi cập nhật chi tiết!", cut.Find(".message-box.error").TextContent));
+        Assert.NotEmpty(cut.FindAll(".modal-body"));
     }
 
     [Fact]
@@ -115,7 +145,19 @@ public class QuanLySanPhamTests : KiemThuTrang
 
         Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
         Assert.Contains("Vui lòng thêm thuộc tính", ThongBao("alert").Last());
+        Lam(cut, () => cut.Find("select#kichco").Change(KichCoNho));
+        Lam(cut, () => cut.Find("select#kichco").Change(Guid.Empty.ToString())); // chọn lại "-- Kích Cỡ --"
+        Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
+        Assert.Equal(2, ThongBao("alert").Count(t => t.Contains("Vui lòng thêm thuộc tính")));
         Assert.Single(danhSach);
+
+        // Sửa đúng dòng đang có trong danh sách: không cộng dồn vào chính nó, không thêm dòng
+        var sua = Render<ThemChiTietMonAn>(p => p.Add(c => c.DanhSachChiTiet, danhSach).Add(c => c.MonAnId, "MA009")
+            .Add(c => c.ChiTietMonAnSua, danhSach[0]).Add(c => c.ButtonText, "Cập nhật"));
+        sua.WaitForAssertion(() => Assert.Contains("Nhỏ", sua.Find("select#kichco").TextContent));
+        Lam(sua, () => sua.FindAll("button").First(b => b.TextContent == "Cập nhật").Click());
+        Assert.Equal(8, Assert.Single(danhSach).Soluong);
+        Assert.Equal(2, ThongBao("alert").Count);
 
         var khongMa = Render<ThemChiTietMonAn>(p => p.Add(c => c.DanhSachChiTiet, danhSach).Add(c => c.MonAnId, ""));
         Lam(khongMa, () => khongMa.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());

@@ -192,16 +192,18 @@ namespace Admin.Components.Pages.QuanLySanPham
                     var success = await apiService.PutAsync("ChiTietMonAn", _mapper.Map<API.Models.ChiTietMonAn>(chiTiet));
                     if (success)
                     {
-                        LoadData();
+                        await LoadData();
                         ShowMessage("Đổi trạng thái thành công!", true);
                     }
                     else
                     {
+                        chiTiet.TrangThai = !chiTiet.TrangThai; // giữ trạng thái đã lưu
                         ShowMessage("Lỗi khi đổi trạng thái!", false);
                     }
                 }
                 catch (Exception ex)
                 {
+                    chiTiet.TrangThai = !chiTiet.TrangThai;
                     ShowMessage("Lỗi: " + ex.Message, false);
                 }
             }
@@ -223,6 +225,7 @@ namespace Admin.Components.Pages.QuanLySanPham
                     var update = await apiService.PutAsync("ChiTietMonAn", _mapper.Map<API.Models.ChiTietMonAn>(chiTiet));
                     if (update)
                     {
+                        var loiAnh = false;
                         if (chiTiet.DanhSachAnh != null)
                         {
                             foreach (var anh in chiTiet.DanhSachAnh)
@@ -232,14 +235,16 @@ namespace Admin.Components.Pages.QuanLySanPham
                                 {
                                     var result = await apiService.PostAsync<API.Models.Anh, API.Models.Anh>(
                                         "Anh", _mapper.Map<API.Models.Anh>(anh));
+                                    loiAnh |= result == null;
                                 }
                                 catch (Exception ex)
                                 {
+                                    loiAnh = true;
                                 }
                             }
                         }
-                        LoadData();
-                        ShowMessage("Cập nhật chi tiết thành công!", true);
+                        await LoadData();
+                        ShowMessage(loiAnh ? "Đã cập nhật chi tiết nhưng lỗi khi thêm ảnh!" : "Cập nhật chi tiết thành công!", !loiAnh);
                         CloseDetailModal();
                     }
                     else
@@ -251,7 +256,8 @@ namespace Admin.Components.Pages.QuanLySanPham
                 {
                     var result = await apiService.PostAsync<API.Models.ChiTietMonAn, API.Models.ChiTietMonAn>(
                         "ChiTietMonAn", _mapper.Map<API.Models.ChiTietMonAn>(chiTiet));
-                    if (chiTiet.DanhSachAnh != null)
+                    var loiAnh = false;
+                    if (result != null && chiTiet.DanhSachAnh != null)
                     {
                         foreach (var anh in chiTiet.DanhSachAnh)
                         {
@@ -262,7 +268,7 @@ namespace Admin.Components.Pages.QuanLySanPham
                                   "Anh", _mapper.Map<API.Models.Anh>(anh));
                                 if (resultAnh == null)
                                 {
-                                    ShowMessage("Lỗi khi thêm chi tiết!", false);
+                                    loiAnh = true;
                                 }
                             }
                             catch (Exception ex)
@@ -276,10 +282,10 @@ namespace Admin.Components.Pages.QuanLySanPham
                     if (result != null)
                     {
                         // Nếu thêm mới thành công, cập nhật danh sách dropdown
-                        LoadDropdownData();
-                        ShowMessage("Thêm chi tiết thành công!", true);
+                        await LoadDropdownData();
+                        ShowMessage(loiAnh ? "Đã thêm chi tiết nhưng lỗi khi thêm ảnh!" : "Thêm chi tiết thành công!", !loiAnh);
                         CloseDetailModal();
-                        LoadData();
+                        await LoadData();
                     }
                     else
                     {
@@ -304,6 +310,12 @@ namespace Admin.Components.Pages.QuanLySanPham
         {
             chiTiet.Id = editingChiTiet.Id;
             var update = await apiService.PutAsync("ChiTietMonAn", _mapper.Map<API.Models.ChiTietMonAn>(chiTiet));
+            if (!update)
+            {
+                ShowMessage("Lỗi khi cập nhật chi tiết!", false);
+                return;
+            }
+            var loiAnh = false;
             if (chiTiet.DanhSachAnh != null)
             {
 
@@ -318,14 +330,16 @@ namespace Admin.Components.Pages.QuanLySanPham
 
                         var resultAnh = await apiService.PostAsync<API.Models.Anh, API.Models.Anh>(
                             "Anh", _mapper.Map<API.Models.Anh>(anh));
+                        loiAnh |= resultAnh == null;
                     }
                     catch (Exception ex)
                     {
+                        loiAnh = true;
                     }
                 }
             }
-            LoadData();
-            ShowMessage("Cập nhật chi tiết thành công!", true);
+            await LoadData();
+            ShowMessage(loiAnh ? "Đã cập nhật chi tiết nhưng lỗi khi thêm ảnh!" : "Cập nhật chi tiết thành công!", !loiAnh);
             CloseDetailModal();
         }
         public async Task AnhXoa(List<AnhDTO> anh)
@@ -356,9 +370,12 @@ namespace Admin.Components.Pages.QuanLySanPham
 
             Task.Run(async () =>
             {
-                await Task.Delay(100);
-                showMessage = false;
-                await InvokeAsync(StateHasChanged);
+                await Task.Delay(3000);
+                await InvokeAsync(() =>
+                {
+                    if (messageContent == message) showMessage = false; // thông báo mới hơn có hẹn tắt riêng
+                    StateHasChanged();
+                });
             });
         }
     }

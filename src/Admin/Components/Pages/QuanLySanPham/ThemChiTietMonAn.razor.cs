@@ -70,7 +70,7 @@ namespace Admin.Components.Pages.QuanLySanPham
         public EventCallback OnHuyChiTiet { get; set; }
 
         [Parameter]
-        public ChiTietMonAnDTO ChiTietMonAnSua { get; set; } = new ChiTietMonAnDTO();
+        public ChiTietMonAnDTO ChiTietMonAnSua { get; set; }
         [Parameter]
         public EventCallback<List<ChiTietMonAnDTO>> DanhSachChiTietChanged { get; set; }
 
@@ -156,8 +156,9 @@ namespace Admin.Components.Pages.QuanLySanPham
             // THÊM: Check duplicate combination
             chiTietMoi.MonAnId = MonAnId;
 
-            // Check if combination already exists
+            // Check if combination already exists (on another row than the one being edited)
             var existingDetail = DanhSachChiTiet.FirstOrDefault(x =>
+                x.Id != chiTietMoi.Id &&
                 x.LoaiViId == chiTietMoi.LoaiViId &&
                 x.KichCoId == chiTietMoi.KichCoId &&
                 x.NhaCungCapId == chiTietMoi.NhaCungCapId &&
@@ -172,7 +173,7 @@ namespace Admin.Components.Pages.QuanLySanPham
                     existingDetail.DanhSachAnh.AddRange(chiTietMoi.DanhSachAnh);
                 }
             }
-            else
+            else if (DanhSachChiTiet.All(x => x.Id != chiTietMoi.Id))
             {
                 chiTietMoi.Id = Guid.NewGuid();
                 DanhSachChiTiet.Add(chiTietMoi);
@@ -224,6 +225,8 @@ namespace Admin.Components.Pages.QuanLySanPham
                 TrangThai = true,
                 Soluong = 0
             };
+            listAnh = new List<AnhDTO>();
+            listAnhThem = new List<AnhDTO>();
         }
 
         // XỬ LÝ CHỌN FILE ẢNH
@@ -740,7 +743,7 @@ namespace Admin.Components.Pages.QuanLySanPham
             builder.OpenComponent<InputSelect<Guid?>>(4);
             builder.AddComponentParameter(5, "id", id);
             builder.AddComponentParameter(6, "Value", value);
-            builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, setValue));
+            builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, v => setValue(v == Guid.Empty ? null : v)));
             builder.AddComponentParameter(8, "ValueExpression", valueExpression);
             builder.AddComponentParameter(9, "ChildContent", (RenderFragment)(options =>
             {

@@ -80,10 +80,12 @@ namespace Admin.Components.Pages.QuanLySanPham
                         submitcheck = false;
                         return;
                     }
+                    var loiChiTiet = false;
                     foreach (var chiTiet in model.DanhSachChiTiet)
                     {
                         chiTiet.MonAnId = monAnResponse.Id;
                         var chiTietResponse = await apiService.PostAsync<ChiTietMonAn, ChiTietMonAn>("ChiTietMonAn", _mapper.Map<ChiTietMonAn>(chiTiet));
+                        loiChiTiet |= chiTietResponse == null;
 
                         if (chiTiet.DanhSachAnh != null)
                         {
@@ -93,13 +95,21 @@ namespace Admin.Components.Pages.QuanLySanPham
                                 {
                                     anh.ChiTietMonAnId = chiTietResponse.Id;
                                     var result = await apiService.PostAsync<Anh, Anh>("Anh", _mapper.Map<Anh>(anh));
+                                    loiChiTiet |= result == null;
                                 }
                                 catch (Exception)
                                 {
-
+                                    loiChiTiet = true;
                                 }
                             }
                         }
+                    }
+                    if (loiChiTiet)
+                    {
+                        successMessage = "❌ Đã thêm món ăn nhưng lỗi khi thêm chi tiết hoặc ảnh.";
+                        showSuccessMessage = true;
+                        submitcheck = false;
+                        return;
                     }
 
                     Navigation.NavigateTo("/quanlysanpham");
@@ -188,7 +198,7 @@ namespace Admin.Components.Pages.QuanLySanPham
             if (!string.IsNullOrEmpty(currentValue))
             {
                 // Loại bỏ dấu tiếng Việt và chuyển thành không dấu
-                var normalized = currentValue.ToLower()
+                var normalized = currentValue.ToLower().Normalize(System.Text.NormalizationForm.FormD)
                     .Replace(" ", "")
                     .Replace("đ", "d")
                     .Replace("ă", "a")
