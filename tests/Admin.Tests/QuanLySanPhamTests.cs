@@ -50,6 +50,8 @@ public class QuanLySanPhamTests : KiemThuTrang
         Lam(cut, () => cut.Find(".form-section input").Input("Bánh bao"));
         Lam(cut, () => cut.Find(".form-section input").Change("Bánh bao"));
         Lam(cut, () => cut.FindAll("select#loaivi")[0].Change(TheLoaiBanhMi));
+        Lam(cut, () => cut.Find("select#thuonghieu").Change("f0000000-0000-0000-0000-000000000001"));
+        Lam(cut, () => cut.Find("select#thuonghieu").Change(Guid.Empty.ToString())); // chọn lại "-- Thương Hiệu --"
         Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
         return cut;
     }
@@ -64,6 +66,7 @@ public class QuanLySanPhamTests : KiemThuTrang
         var monAn = Rows("MonAn").Single(m => (string)m["ten"] == "Bánh bao");
         Assert.Equal("banhbao", (string)monAn["id"]);
         Assert.Equal("Bánh mì", (string)monAn["theLoai"]);
+        Assert.Null(monAn["thuongHieuId"]);
         Cho(() => Assert.Single(Rows("ChiTietMonAn"), c => (string)c["monAnId"] == (string)monAn["id"]));
         var chiTiet = Rows("ChiTietMonAn").Single(c => (string)c["monAnId"] == (string)monAn["id"]);
         Assert.Equal(10, (int)chiTiet["soluong"]);
@@ -99,8 +102,10 @@ public class QuanLySanPhamTests : KiemThuTrang
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".detail-card").Count));
         Bam(cut, ".action-btn.btn-edit");
         Lam(cut, () => cut.Find(".product-title-input").Change("Bánh mì đặc biệt"));
+        Lam(cut, () => cut.Find("select#theloai").Change(Guid.Empty.ToString())); // bỏ thể loại
         Bam(cut, ".action-btn.btn-save");
         Cho(() => Assert.Equal("Bánh mì đặc biệt", (string)Row("MonAn", "MA001")["ten"]));
+        Assert.Null(Row("MonAn", "MA001")["theLoaiId"]);
         Thread.Sleep(1000);
         Assert.Contains("Cập nhật món ăn thành công!", cut.Find(".message-box").TextContent); // thông báo còn đủ lâu để đọc
 
