@@ -544,9 +544,9 @@ namespace Admin.Components.Pages.DonHang
                 {
                     var daTruKho = hoaDon.TrangThai == "Chờ giao"; // tồn kho đã trừ khi xác nhận
                     hoaDon.TrangThai = "Đã huỷ";
-                    await ApiService.PutAsync("HoaDon", hoaDon);
+                    var daHuy = await ApiService.PutAsync("HoaDon", hoaDon);
                     selectedChiTiet = await ChiTietHoaDonService.GetChiTiet(hoaDonId);
-                    if (daTruKho) await HoanKho(selectedChiTiet);
+                    if (daTruKho && daHuy) await HoanKho(selectedChiTiet);
                     foreach (var item in selectedChiTiet)
                     {
                         await HoaDonService.LichSuTrangThai(item.Id, "Đã huỷ", "Bán Hàng Online");
