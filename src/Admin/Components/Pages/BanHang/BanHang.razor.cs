@@ -804,8 +804,8 @@ namespace Admin.Components.Pages.BanHang
                 if (status == "success")
                 {
                     await SwitchOrder(CurrentOrderIndex);
+                    await LocalStorage.RemoveItemAsync("status"); // trước khi ghi đơn: tải lại trang không ghi lần hai
                     await ConfirmOrder();
-                    await LocalStorage.RemoveItemAsync("status");
                 }
             }
             else
