@@ -37,9 +37,16 @@ namespace Admin.Components.Pages.BanHang
                 status = "success";
                 _ = Task.Run(async () =>
                 {
-                    await LocalStorage.SetItemAsync("status", status);
-                    await Task.Delay(3000);
-                    Nav.NavigateTo("/banhang", forceLoad: false);
+                    try
+                    {
+                        await LocalStorage.SetItemAsync("status", status);
+                        await Task.Delay(3000);
+                        Nav.NavigateTo("/banhang", forceLoad: false);
+                    }
+                    catch (Exception ex)
+                    {
+                        await DispatchExceptionAsync(ex); // lỗi hiện ra, không bị nuốt trong task nền
+                    }
                 });
             }
             else

@@ -436,6 +436,7 @@ namespace Admin.Components.Pages.GiamGia
 
             var response = await apiService.GetAsync<List<Voucher>>("GiamGia");
             vouchers = response ?? new List<Voucher>();
+            var hoaDons = await apiService.GetAsync<List<API.Models.HoaDon>>("HoaDon") ?? new List<API.Models.HoaDon>();
 
             Stats = new List<API.Models.ViewModels.QuanLyGiamGia.StatCard>
             {
@@ -445,7 +446,7 @@ namespace Admin.Components.Pages.GiamGia
                 new() { Label = "Tiết kiệm", Value = vouchers.Sum(v => {
                     var used = GetUsedCount(v);
                     return v.PhanTramKhuyenMai != null
-                        ? (decimal)used * 100000 * v.PhanTramKhuyenMai.Value / 100.0m
+                        ? hoaDons.Where(h => h.GiamGiaId == v.Id).Sum(h => h.TongTien) * v.PhanTramKhuyenMai.Value / 100.0m
                         : (decimal)used * (v.SoTienKhuyenMai ?? 0);
                 }).ToString("N0", CultureInfo.GetCultureInfo("vi-VN")) + "đ", Icon = "fas fa-percent", Color = "bg-orange-500" }
             };

@@ -315,7 +315,7 @@ namespace Admin.Components.Pages.QuanLySanPham
                 ShowMessage("Lỗi khi cập nhật chi tiết!", false);
                 return;
             }
-            var loiAnh = false;
+            var loiAnh = loiXoaAnh;
             if (chiTiet.DanhSachAnh != null)
             {
 
@@ -339,20 +339,23 @@ namespace Admin.Components.Pages.QuanLySanPham
                 }
             }
             await LoadData();
-            ShowMessage(loiAnh ? "Đã cập nhật chi tiết nhưng lỗi khi thêm ảnh!" : "Cập nhật chi tiết thành công!", !loiAnh);
+            ShowMessage(loiAnh ? "Đã cập nhật chi tiết nhưng lỗi khi thêm hoặc xoá ảnh!" : "Cập nhật chi tiết thành công!", !loiAnh);
             CloseDetailModal();
         }
+        private bool loiXoaAnh;
         public async Task AnhXoa(List<AnhDTO> anh)
         {
+            loiXoaAnh = false;
             foreach (var anhXoa in anh)
             {
                 try
                 {
                     var success = await apiService.DeleteAsync("Anh", _mapper.Map<API.Models.Anh>(anhXoa).Id);
-
+                    loiXoaAnh |= !success;
                 }
                 catch (Exception ex)
                 {
+                    loiXoaAnh = true;
                 }
             }
         }

@@ -92,6 +92,7 @@ namespace Admin.Components.Pages.ThongKe
 		private string BuildPieGradient()
 		{
 			double total = Data.Sum(x => x.Value);
+			if (total == 0) return "#ccc"; // Kỳ không có đơn: vòng xám, không chia cho 0
 			List<string> gradientParts = new();
 			double startAngle = 0;
 			foreach (var segment in Data)
