@@ -30,6 +30,7 @@ namespace Admin.Components.Pages.QuanLySanPham
         private bool isEditingDetail;
         private bool showMessage;
         private bool isSuccess;
+        private bool loiXoaAnh; // AnhXoa gặp lỗi, OnChiTietEdited báo trong thông báo cập nhật
         private List<ChiTietMonAnDTO> danhSachChiTiet = new List<ChiTietMonAnDTO>();
         private List<ChiTietMonAnDTO> tempChiTietList = new List<ChiTietMonAnDTO>();
         private ChiTietMonAnDTO editingChiTiet = new ChiTietMonAnDTO();
@@ -342,7 +343,6 @@ namespace Admin.Components.Pages.QuanLySanPham
             ShowMessage(loiAnh ? "Đã cập nhật chi tiết nhưng lỗi khi thêm hoặc xoá ảnh!" : "Cập nhật chi tiết thành công!", !loiAnh);
             CloseDetailModal();
         }
-        private bool loiXoaAnh;
         public async Task AnhXoa(List<AnhDTO> anh)
         {
             loiXoaAnh = false;
