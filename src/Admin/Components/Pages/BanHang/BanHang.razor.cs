@@ -43,7 +43,7 @@ namespace Admin.Components.Pages.BanHang
         private IXuLyDiaChi xuLyDiaChi { get; set; }
 
         [Inject]
-        private IChiTietMonAnService GetChiTietMonAnService { get; set; }
+        private IChiTietMonAnService ChiTietMonAnService { get; set; }
 
         [Inject]
         private NavigationManager Nav { get; set; }
@@ -784,7 +784,7 @@ namespace Admin.Components.Pages.BanHang
 
             allProducts = await apiService.GetAsync<List<MonAnDTO>>("MonAn") ?? new List<MonAnDTO>();
 
-            var products = await GetChiTietMonAnService.GetAll();
+            var products = await ChiTietMonAnService.GetAll();
             Products = products?
                 .Where(p => p.Soluong >= 1 && p.TrangThai && allProducts.FirstOrDefault(m => m.Id == p.MonAnId && m.TrangThai) != null)
                 .ToList() ?? new List<ChiTietMonAnDTO>();

@@ -13,7 +13,7 @@ namespace Admin.Components.Pages.BanHang
         // Tiêm dịch vụ
         // ==========================
         [Inject] private IJSRuntime JS { get; set; } = default!;
-        [Inject] IChiTietMonAnService GetChiTietMonAnService { get; set; } = default!;
+        [Inject] IChiTietMonAnService ChiTietMonAnService { get; set; } = default!;
         [Inject] private IApiService apiService { get; set; } = default!;
         // ==========================
         // Danh sách dữ liệu
@@ -264,7 +264,7 @@ namespace Admin.Components.Pages.BanHang
         {
             var data = await apiService.GetAsync<List<MonAnDTO>>("MonAn");
             allProducts = data ?? new List<MonAnDTO>();
-            var listAll = await GetChiTietMonAnService.GetAll();
+            var listAll = await ChiTietMonAnService.GetAll();
             // ✅ Lọc số lượng >= 1 và trạng thái sẵn sàng
             Products = listAll?.Where(p =>
                p.Soluong >= 1 &&

@@ -52,7 +52,7 @@ namespace Admin.Components.Pages.DonHang
         [Inject]
         IHoaDonService HoaDonService { get; set; } = null!;
         [Inject]
-        IChiTietMonAnService GetChiTietMonAnService { get; set; } = null!;
+        IChiTietMonAnService ChiTietMonAnService { get; set; } = null!;
         [Inject]
         IHoaDonChiTietService ChiTietHoaDonService { get; set; } = null!;
 
@@ -570,7 +570,7 @@ namespace Admin.Components.Pages.DonHang
                 var daTru = new List<HoaDonChiTietDTO>();
                 foreach (var item in selectedChiTiet)
                 {
-                    var monAn = await GetChiTietMonAnService.GetAll();
+                    var monAn = await ChiTietMonAnService.GetAll();
                     var monAnChiTiet = monAn.FirstOrDefault(x => x.Id == item.ChiTietMonAnId);
                     if (monAnChiTiet != null)
                     {
@@ -628,7 +628,7 @@ namespace Admin.Components.Pages.DonHang
         // Trả lại tồn kho đã trừ cho các món của đơn
         private async Task HoanKho(List<HoaDonChiTietDTO> chiTiets)
         {
-            var monAn = await GetChiTietMonAnService.GetAll();
+            var monAn = await ChiTietMonAnService.GetAll();
             foreach (var item in chiTiets)
             {
                 var monAnChiTiet = monAn.FirstOrDefault(x => x.Id == item.ChiTietMonAnId);
@@ -646,7 +646,7 @@ namespace Admin.Components.Pages.DonHang
             ?? new List<LichSuTrangThai>();
 
             selectedChiTiet = await ChiTietHoaDonService.GetChiTiet(hoaDonId);
-            var chiTietMonAn = await GetChiTietMonAnService.GetAll();
+            var chiTietMonAn = await ChiTietMonAnService.GetAll();
             MonAnTheoLichSu.Clear();
             foreach (var hoaDonCt in selectedChiTiet)
             {
