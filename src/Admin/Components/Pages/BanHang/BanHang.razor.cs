@@ -457,7 +457,7 @@ namespace Admin.Components.Pages.BanHang
                 builder.OpenElement(234, "input");
                 builder.AddAttribute(235, "disabled");
                 builder.AddAttribute(236, "type", "text");
-                builder.AddAttribute(237, "value", Search ?? "");
+                builder.AddAttribute(237, "value", DiscountText ?? "");
                 builder.AddAttribute(238, "class", "discount-input");
                 builder.CloseElement();
                 builder.CloseElement();
@@ -1089,7 +1089,7 @@ namespace Admin.Components.Pages.BanHang
             }
         }
 
-        private string Search
+        private string DiscountText
         {
             get
             {
