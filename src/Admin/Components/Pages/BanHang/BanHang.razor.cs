@@ -643,8 +643,7 @@ namespace Admin.Components.Pages.BanHang
                     return;
                 }
             }
-            string? idString = await JS.InvokeAsync<string>("localStorage.getItem", "currentId");
-            string? id = idString;
+            string? id = await JS.InvokeAsync<string>("localStorage.getItem", "currentId");
             HoaDonDTO order = new()
             {
                 NhanVienId = id,
@@ -872,11 +871,11 @@ namespace Admin.Components.Pages.BanHang
                 }
                 else if (SelectedVoucher.SoTienToiThieu != null)
                 {
-                    if (Subtotal < (decimal)SelectedVoucher.SoTienToiThieu.Value)
+                    if (Subtotal < SelectedVoucher.SoTienToiThieu.Value)
                     {
                         invalid = true;
                         await JS.InvokeVoidAsync("Swal.fire",
-                            new { icon = "warning", title = "Voucher không áp dụng", text = $"Đơn hàng phải từ {FormatMoney((decimal)SelectedVoucher.SoTienToiThieu.Value)} mới được áp dụng voucher {SelectedVoucher.Ten}." });
+                            new { icon = "warning", title = "Voucher không áp dụng", text = $"Đơn hàng phải từ {FormatMoney(SelectedVoucher.SoTienToiThieu.Value)} mới được áp dụng voucher {SelectedVoucher.Ten}." });
                     }
                 }
             }
@@ -1020,7 +1019,7 @@ namespace Admin.Components.Pages.BanHang
         private async void SelectPaymentMethod(string method)
         {
             PaymentMethod = method;
-            CurrentOrder.ThongTinHoaDon.PhuongThucThanhToan = method == "QR" ? true : false;
+            CurrentOrder.ThongTinHoaDon.PhuongThucThanhToan = method == "QR";
             StateHasChanged();
             await SaveOrdersToStorage();
         }
@@ -1150,10 +1149,10 @@ namespace Admin.Components.Pages.BanHang
                 if (SelectedVoucher == null) return 0;
 
                 if (SelectedVoucher.PhanTramKhuyenMai != null)
-                    return Subtotal * (decimal)SelectedVoucher.PhanTramKhuyenMai.Value / 100;
+                    return Subtotal * SelectedVoucher.PhanTramKhuyenMai.Value / 100;
 
                 if (SelectedVoucher.SoTienKhuyenMai != null)
-                    return (decimal)SelectedVoucher.SoTienKhuyenMai.Value;
+                    return SelectedVoucher.SoTienKhuyenMai.Value;
 
                 return 0;
             }

@@ -327,7 +327,7 @@ namespace Admin.Components.Pages.GiamGia
                 EventCallback.Factory.Create<MouseEventArgs>(this, () => EditVoucher(voucher)),
                 "fas fa-edit w-4 h-4", "Sửa");
             RenderButton(builder, 61, "text-gray-600 hover:text-gray-900",
-                EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => CopyVoucher(voucher))),
+                EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyVoucher(voucher)),
                 "fas fa-copy w-4 h-4", "Copy");
             builder.CloseElement();
             builder.CloseElement();
@@ -447,7 +447,7 @@ namespace Admin.Components.Pages.GiamGia
                     var used = GetUsedCount(v);
                     return v.PhanTramKhuyenMai != null
                         ? hoaDons.Where(h => h.GiamGiaId == v.Id).Sum(h => h.TongTien) * v.PhanTramKhuyenMai.Value / 100.0m
-                        : (decimal)used * (v.SoTienKhuyenMai ?? 0);
+                        : used * (v.SoTienKhuyenMai ?? 0);
                 }).ToString("N0", CultureInfo.GetCultureInfo("vi-VN")) + "đ", Icon = "fas fa-percent", Color = "bg-orange-500" }
             };
 

@@ -350,7 +350,7 @@ namespace Admin.Components.Pages.QuanLySanPham
             {
                 try
                 {
-                    var success = await apiService.DeleteAsync("Anh", _mapper.Map<API.Models.Anh>(anhXoa).Id);
+                    var success = await apiService.DeleteAsync("Anh", anhXoa.Id);
                     loiXoaAnh |= !success;
                 }
                 catch (Exception ex)
