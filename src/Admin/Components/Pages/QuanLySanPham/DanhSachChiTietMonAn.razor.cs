@@ -37,7 +37,7 @@ namespace Admin.Components.Pages.QuanLySanPham
         private List<API.Models.LoaiVi> loaiViList = new List<API.Models.LoaiVi>();
         private List<API.Models.KichCo> kichCoList = new List<API.Models.KichCo>();
         private List<API.Models.NhaCungCap> nhaCungCapList = new List<API.Models.NhaCungCap>();
-        private List<API.Models.NguyenLieu> dongGoiList = new List<API.Models.NguyenLieu>();
+        private List<API.Models.NguyenLieu> nguyenLieuList = new List<API.Models.NguyenLieu>();
         private string messageContent = "";
 
         private List<API.Models.TheLoai> theLoaisList = new List<API.Models.TheLoai>();
@@ -91,8 +91,8 @@ namespace Admin.Components.Pages.QuanLySanPham
             var nhacungcap = await apiService.GetAsync<List<API.Models.NhaCungCap>>("NhaCungCap");
             nhaCungCapList = nhacungcap ?? new List<API.Models.NhaCungCap>();
 
-            var dongGoi = await apiService.GetAsync<List<API.Models.NguyenLieu>>("NguyenLieu");
-            dongGoiList = dongGoi ?? new List<API.Models.NguyenLieu>();
+            var nguyenLieu = await apiService.GetAsync<List<API.Models.NguyenLieu>>("NguyenLieu");
+            nguyenLieuList = nguyenLieu ?? new List<API.Models.NguyenLieu>();
             var theLoai = await apiService.GetAsync<List<API.Models.TheLoai>>("TheLoai");
             theLoaisList = theLoai ?? new List<API.Models.TheLoai>();
             var thuongHieu = await apiService.GetAsync<List<API.Models.ThuongHieu>>("ThuongHieu");

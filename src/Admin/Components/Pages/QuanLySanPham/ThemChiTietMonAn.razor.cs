@@ -337,8 +337,8 @@ namespace Admin.Components.Pages.QuanLySanPham
                     break;
 
                 case "DongGoi":
-                    var dongGoi = new NguyenLieu { Id = newId, Ten = newItemTen, Mota = newItemMota };
-                    await apiService.PostAsync<NguyenLieu, NguyenLieu>("NguyenLieu", dongGoi);
+                    var nguyenLieu = new NguyenLieu { Id = newId, Ten = newItemTen, Mota = newItemMota };
+                    await apiService.PostAsync<NguyenLieu, NguyenLieu>("NguyenLieu", nguyenLieu);
                     await LoadDropdownData();
                     break;
             }

@@ -158,7 +158,7 @@ namespace Admin.Components.Pages.ThongKe
 				// Log loaded data counts
 				Console.WriteLine($"Loaded {hoaDons?.Count} HoaDon records.");
 				Console.WriteLine($"Loaded {hoaDonChiTiets?.Count} HoaDonChiTiet records.");
-				Console.WriteLine($"Loaded {chitietmonAns.Count} GiayChiTiet records.");
+				Console.WriteLine($"Loaded {chitietmonAns.Count} ChiTietMonAn records.");
 
 				// Gom nhóm chi tiết món ăn theo món
 				monans2 = chitietmonAns.GroupBy(x=>x.MonAnId)
@@ -342,7 +342,7 @@ namespace Admin.Components.Pages.ThongKe
 
 		// Hàm tính tổng tiền, số lượng sản phẩm (HoaDonChiTiet.Soluong),
 		// đơn thành công (HoaDon.TrangThai == "hoàn thành"),
-		// đơn huỷ (HoaDon.TrangThai == "đã hủy"),
+		// đơn huỷ (HoaDon.TrangThai == "đã huỷ"),
 		// và đơn trả (HoaDonChiTiet.TrangThai == false và HoaDon.TrangThai == "hoàn thành")
 		// trong khoảng thời gian cho trước.
 		private void CalculateStatsForPeriod(
