@@ -19,7 +19,7 @@ namespace Admin.Components.Pages.QuanLySanPham
             TrangThai = true
         };
 
-        // THÊM: Modal variables
+        // Modal variables
         private bool showModal = false;
         private string modalType = "";
         private string newItemTen = "";
@@ -27,7 +27,7 @@ namespace Admin.Components.Pages.QuanLySanPham
         private bool showSuccessMessage = false;
         private string successMessage = "";
 
-        // THÊM: Dropdown data
+        // Dropdown data
         private List<LoaiVi> loaiViList = new List<LoaiVi>();
         private List<KichCo> kichCoList = new List<KichCo>();
         private List<NhaCungCap> nhaCungCapList = new List<NhaCungCap>();
@@ -88,7 +88,7 @@ namespace Admin.Components.Pages.QuanLySanPham
         List<AnhDTO> listAnhThem = new List<AnhDTO>();
         protected override async Task OnInitializedAsync()
         {
-            // THÊM: Load dropdown data
+            // Load dropdown data
            await LoadDropdownData();
         }
         private async Task LoadDropdownData()
@@ -153,7 +153,7 @@ namespace Admin.Components.Pages.QuanLySanPham
                 return;
             }
 
-            // THÊM: Check duplicate combination
+            // Check duplicate combination
             chiTietMoi.MonAnId = MonAnId;
 
             // Check if combination already exists (on another row than the one being edited)
@@ -212,7 +212,7 @@ namespace Admin.Components.Pages.QuanLySanPham
 
         private async Task HuyChiTiet()
         {
-            // THÊM: Reset when canceling
+            // Reset when canceling
             ResetChiTietMoi();
             await OnHuyChiTiet.InvokeAsync();
         }
@@ -287,7 +287,7 @@ namespace Admin.Components.Pages.QuanLySanPham
             await JSRuntime.InvokeVoidAsync("imageGallery.showLightbox", imageSrc);
         }
 
-        // THÊM MỚI: MODAL METHODS
+        // MODAL METHODS
         private void ShowModal(string type)
         {
             modalType = type;
