@@ -51,7 +51,7 @@ public class QuanLySanPhamTests : KiemThuTrang
         Lam(cut, () => cut.Find(".form-section input").Change("Bánh bao"));
         Lam(cut, () => cut.FindAll("select#loaivi")[0].Change(TheLoaiBanhMi));
         Lam(cut, () => cut.Find("select#thuonghieu").Change("f0000000-0000-0000-0000-000000000001"));
-        Lam(cut, () => cut.Find("select#thuonghieu").Change(Guid.Empty.ToString())); // chọn lại "-- Thương Hiệu --"
+        Lam(cut, () => cut.Find("select#thuonghieu").Change(cut.Find("select#thuonghieu option").GetAttribute("value"))); // chọn lại "-- Thương Hiệu --"
         Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
         return cut;
     }
@@ -102,7 +102,7 @@ public class QuanLySanPhamTests : KiemThuTrang
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".detail-card").Count));
         Bam(cut, ".action-btn.btn-edit");
         Lam(cut, () => cut.Find(".product-title-input").Change("Bánh mì đặc biệt"));
-        Lam(cut, () => cut.Find("select#theloai").Change(Guid.Empty.ToString())); // bỏ thể loại
+        Lam(cut, () => cut.Find("select#theloai").Change(cut.Find("select#theloai option").GetAttribute("value"))); // bỏ thể loại
         Bam(cut, ".action-btn.btn-save");
         Cho(() => Assert.Equal("Bánh mì đặc biệt", (string)Row("MonAn", "MA001")["ten"]));
         Assert.Null(Row("MonAn", "MA001")["theLoaiId"]);
@@ -151,7 +151,7 @@ public class QuanLySanPhamTests : KiemThuTrang
         Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
         Assert.Contains("Vui lòng thêm thuộc tính", ThongBao("alert").Last());
         Lam(cut, () => cut.Find("select#kichco").Change(KichCoNho));
-        Lam(cut, () => cut.Find("select#kichco").Change(Guid.Empty.ToString())); // chọn lại "-- Kích Cỡ --"
+        Lam(cut, () => cut.Find("select#kichco").Change(cut.Find("select#kichco option").GetAttribute("value"))); // chọn lại "-- Kích Cỡ --"
         Lam(cut, () => cut.FindAll("button").First(b => b.TextContent == "+ Tạm thêm").Click());
         Assert.Equal(2, ThongBao("alert").Count(t => t.Contains("Vui lòng thêm thuộc tính")));
         Assert.Single(danhSach);

@@ -743,13 +743,13 @@ namespace Admin.Components.Pages.QuanLySanPham
             builder.OpenComponent<InputSelect<Guid?>>(4);
             builder.AddComponentParameter(5, "id", id);
             builder.AddComponentParameter(6, "Value", value);
-            builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, v => setValue(v == Guid.Empty ? null : v)));
+            builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, setValue));
             builder.AddComponentParameter(8, "ValueExpression", valueExpression);
             builder.AddComponentParameter(9, "ChildContent", (RenderFragment)(options =>
             {
                 options.OpenElement(10, "option");
                 options.AddAttribute(11, "selected");
-                options.AddAttribute(12, "value", Guid.Empty);
+                options.AddAttribute(12, "value", "");
                 options.AddContent(13, placeholder);
                 options.CloseElement();
                 foreach (var item in items)
